@@ -213,6 +213,13 @@ public partial class DailyReward : MonoBehaviour
 		return TryGetDate("DailyReward.FirstCollectDate", out firstCollectDate);
 	}
 
+	private bool TryGetDate(string key, out DateTime date)
+	{
+		bool found = long.TryParse(PlayerPrefs.GetString(key, string.Empty), out long ticks);
+		date = new DateTime(ticks);
+		return found;
+	}
+
 	private void SetLastCollectedItemId(int id)
 	{
 		PlayerPrefs.SetInt("DailyReward.LastCollectId", id);

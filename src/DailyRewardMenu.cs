@@ -59,7 +59,7 @@ public class DailyRewardMenu : Menu
         if(reward.NumberOfStars == 0)
         {
             // Open the star chest and let the determinist open give us the right star
-            MonoBehaviourSingleton<MenuManager>.Instance.GetMenu<StarChestView>().Open(null, false);
+            MonoBehaviourSingleton<MenuManager>.Instance.GetMenu<StarChestView>().Open((StarChestSkin)null, false);
         }
         else
         {

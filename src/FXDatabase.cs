@@ -643,7 +643,7 @@ public class FXDatabase : MonoBehaviourSingleton<FXDatabase>
 
     static Predicate<Block> rb = b => b.IsStuck && b.HasBeenFilled;
     static Predicate<Block> rd = b => b.CanBeRemovedByScoop();
-    static Predicate<BlockSpace> re = s => s.Block == null && s.Content == null;
+    static Predicate<BlockSpace> re = s => s.Content == null;
     public void PlayEndgamePowerup(Vector2 objectivePosition, Block powerup, BlockType replacedBlockType)
     {
         // The -10 z offset keeps the launched effect in front of the board; the destination's z is

@@ -146,7 +146,7 @@ public static class GameData
         // UnlockPremiumCat.
         return PlayerPrefs.GetInt(c_PremiumCat + _PremiumCat, 0) != 0;
     }
-    public static void SetNewCatAvailable(int _Index, bool _Available, SkinType _SkinType)
+    public static void SetNewCatAvailable(int _Index, bool _Available, SkinType _SkinType = SkinType.Normal)
     {
         // Key combines the formatted index with the skin type name, e.g. index 2 Normal gives
         // "NewCat2Normal".
@@ -664,7 +664,7 @@ public static class GameData
             case RewardedAdsType.GetCoins:
                 _PrefKey = c_CoinAdsTimer;
                 break;
-            case RewardedAdsType.GetLife:
+            case RewardedAdsType.GetLifes:
                 _PrefKey = c_ExtraLivesAdsTimer;
                 break;
             // Ad types without a dedicated key are ignored, and nothing is synced.
@@ -688,7 +688,7 @@ public static class GameData
             case RewardedAdsType.GetCoins:
                 _PrefKey = c_CoinAdsTimer;
                 break;
-            case RewardedAdsType.GetLife:
+            case RewardedAdsType.GetLifes:
                 _PrefKey = c_ExtraLivesAdsTimer;
                 break;
             default:
@@ -707,7 +707,7 @@ public static class GameData
             case RewardedAdsType.GetCoins:
                 _PrefKey = c_WatchedCoinAdsCount;
                 break;
-            case RewardedAdsType.GetLife:
+            case RewardedAdsType.GetLifes:
                 _PrefKey = c_WatchedLiveAdsCount;
                 break;
             default:
@@ -730,7 +730,7 @@ public static class GameData
             case RewardedAdsType.GetCoins:
                 _PrefKey = c_WatchedCoinAdsCount;
                 break;
-            case RewardedAdsType.GetLife:
+            case RewardedAdsType.GetLifes:
                 _PrefKey = c_WatchedLiveAdsCount;
                 break;
             default:

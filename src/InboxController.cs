@@ -21,7 +21,7 @@ public class InboxController : IInitializable
   private ListBinding<LifeTransmission, LifeRequestView> _requests;
 
   private float _refreshRate = 10f;
-  private string _url = "https://lives-server.example:3005/LifeRequest/";
+  private string _url = Environment.GetEnvironmentVariable("LIVES_SERVER_URL") ?? "http://127.0.0.1:3005/LifeRequest/";
 
   private Subject<Unit> _openMenuStream = new Subject<Unit>();
 

@@ -1098,7 +1098,7 @@ public class LevelManager : MonoBehaviour
             {
                 // Only normal blocks on tile spaces can be replaced, and each power-up takes a
                 // different space. When none remain, the power-up is queued to spawn.
-                return T.Type != SpaceType.TileBlock || T.Content == null || !NormalBlock.IsNormalBlock(T.Content.BlockType);
+                return T.Type != BlockSpaceType.Normal || T.Content == null || !NormalBlock.IsNormalBlock(T.Content.BlockType);
             }
         );
 

@@ -37,4 +37,14 @@ public static class LinqExtensions
 			yield return sum;
 		}
 	}
+
+	public static IEnumerable<int> CumulativeSum<T>(this IEnumerable<T> sequence, Func<T, int> selector)
+	{
+		int sum = 0;
+		foreach (var item in sequence)
+		{
+			sum += selector(item);
+			yield return sum;
+		}
+	}
 }

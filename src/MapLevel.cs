@@ -106,7 +106,7 @@ public class MapLevel : PooledObject
     if (!ignoreScrolling && (scrollingCpt = FindObjectOfType<WorldMapScrolling>()) && scrollingCpt.IsScrolling)
       return;
 
-    LevelManager.Mode mode = IsMemoryMode ? LevelManager.Mode.NostalgicLevels : LevelManager.Mode.Normal;
+    LevelManager.Mode mode = IsMemoryMode ? LevelManager.Mode.Memory : LevelManager.Mode.Normal;
     LevelsMap.OnLevelSelected(Number, mode, Chunk);
   }
 

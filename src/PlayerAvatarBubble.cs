@@ -1,7 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
 using ExtensionMethods;
-using Utils;
 
 
 public class PlayerAvatarBubble : MonoBehaviour {

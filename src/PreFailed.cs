@@ -144,7 +144,7 @@ public class PreFailed : Menu
     public void GiveUp()
     {
         Elastic elastic = MonoBehaviourSingleton<Elastic>.Instance;
-        elastic.OnGiveUp(OBTETEC.LevelManager.GoalManager.GetGoalsCounts());
+        elastic.OnGiveUp(LevelManager.GoalManager.GetGoalsCounts());
         MonoBehaviourSingleton<MenuManager>.Instance.CloseMenu(this, false);
     }
 

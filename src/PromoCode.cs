@@ -38,7 +38,7 @@ public class PromoCode : Menu {
 	private string _user;
 
 	[SerializeField]
-	private string _url = "http://203.0.113.10:3003/";
+	private string _url = System.Environment.GetEnvironmentVariable("PROMO_CODE_URL") ?? "http://127.0.0.1:3003/";
 
 	private bool _displayLogs = true;
 	#endregion

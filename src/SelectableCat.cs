@@ -191,12 +191,12 @@ public class SelectableCat : MonoBehaviour
         return catVisible && isUnlocked;
     }
 
-    public void ActiveCat(bool _Active)
+    public void ActiveCat(bool _Active = true)
     {
         m_CatAnchor.SetActive(_Active);
     }
 
-    public void ActiveShadow(bool _Active)
+    public void ActiveShadow(bool _Active = true)
     {
         m_PillowShadow.gameObject.SetActive(_Active);
     }

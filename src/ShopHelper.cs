@@ -12,7 +12,7 @@ public class ShopHelper {
         m_localTestFileName = "testConfigs.json";
 
     public static readonly string
-        m_serverUrl = "https://shop-config.example:3010",
+        m_serverUrl = Environment.GetEnvironmentVariable("SHOP_CONFIG_URL") ?? "http://127.0.0.1:3010",
         m_downloadRoute = "configuration",
         m_testDownloadRoute = "configurationTest",
         m_uploadRoute = "upload",

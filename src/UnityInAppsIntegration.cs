@@ -255,7 +255,7 @@ public class UnityInAppsIntegration : MonoBehaviour, IStoreListener
 		headers.Add("Content-Type", "application/json");
 
 		//android receipt
-		using (var www = new WWW("http://203.0.113.10:3004", encoding.GetBytes(MiniJson.JsonEncode(res)), headers))
+		using (var www = new WWW(Environment.GetEnvironmentVariable("RECEIPT_CHECK_URL") ?? "http://127.0.0.1:3004", encoding.GetBytes(MiniJson.JsonEncode(res)), headers))
 		{
 			yield return www;
 

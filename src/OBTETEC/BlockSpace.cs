@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using OBTETEC.Utils;
+using static Utils;
 
 namespace OBTETEC
 {

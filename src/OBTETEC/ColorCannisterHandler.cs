@@ -23,7 +23,7 @@ namespace OBTETEC
 					{
 						_OutFinalActions.Add(_Target, EFinalAction.UnCage);
 					}
-					else if (_Target.AsSecondaryGoal() == (SecondaryGoal)(20 + (int)_Context.MatchColor))
+					else if (_Target.AsSecondaryGoal() == (CollectGoal)(20 + (int)_Context.MatchColor))
 					{
 						if (_Target.IsCaged())
 						{

@@ -159,7 +159,7 @@ namespace OBTETEC {
                 var powerType = dynamCount > 0 ? BlockType.Dynamite : BlockType.Mouse;
                 
                 Block yarnball, powerup;
-                if (_Target.BlockType >= BlockType.YarnBall_Red && _Target.BlockType <= BlockType.YarnBall_Yellow) {
+                if (_Target.BlockType >= BlockType.YarnBall_Yellow && _Target.BlockType <= BlockType.YarnBall_Orange) {
                     yarnball = _Target;
                     if (powerType == BlockType.Mouse) {
                         // Indexing [0] assumes the neighbour list holds a power-up of the chosen
@@ -169,7 +169,7 @@ namespace OBTETEC {
                         powerup = neighboorBlocks.FindAll(T => T != _Target && T.BlockType == BlockType.Dynamite)[0];
                     }
                 } else {
-                    yarnball = neighboorBlocks.FindAll(T => T != _Target && (T.BlockType >= BlockType.YarnBall_Red && T.BlockType <= BlockType.YarnBall_Yellow))[0];
+                    yarnball = neighboorBlocks.FindAll(T => T != _Target && (T.BlockType >= BlockType.YarnBall_Yellow && T.BlockType <= BlockType.YarnBall_Orange))[0];
                     powerup = _Target;
                 }
 
@@ -401,7 +401,7 @@ namespace OBTETEC {
             }
 				
 			// A yarn ball with no matching pieces keeps no finalizer.
-			if (_Target.BlockType >= BlockType.YarnBall_Red && _Target.BlockType <= BlockType.YarnBall_Yellow && matches.Count > 0) {
+			if (_Target.BlockType >= BlockType.YarnBall_Yellow && _Target.BlockType <= BlockType.YarnBall_Orange && matches.Count > 0) {
 				link.Finalizer = MonoBehaviourSingleton<FXDatabase>.Instance.NormalYarnFinalizer;
             }
         }
@@ -411,9 +411,9 @@ namespace OBTETEC {
         /// </summary>
         private static void RearrangeMatches(List<Block> _Matches) {
             for (int i = _Matches.Count - 1, j = 0; j <= i; ++j) {
-				if (_Matches[j].BlockType >= BlockType.YarnBall_Red && _Matches[j].BlockType <= BlockType.YarnBall_Yellow) {
+				if (_Matches[j].BlockType >= BlockType.YarnBall_Yellow && _Matches[j].BlockType <= BlockType.YarnBall_Orange) {
                     for (;i > j; --i) {
-						if (!(_Matches[i].BlockType >= BlockType.YarnBall_Red && _Matches[i].BlockType <= BlockType.YarnBall_Yellow)) {
+						if (!(_Matches[i].BlockType >= BlockType.YarnBall_Yellow && _Matches[i].BlockType <= BlockType.YarnBall_Orange)) {
                             Block tmp = _Matches[j];
                             _Matches[j] = _Matches[i];
                             _Matches[i] = tmp;

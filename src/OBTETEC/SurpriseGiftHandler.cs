@@ -97,7 +97,7 @@ namespace OBTETEC
                         return true;
                     }
                     // Only trigger by the corresponding color
-                    if (_Target.AsSecondaryGoal() == (ETile.MatchLockA + (int)_Context.MatchColor))
+                    if (_Target.AsSecondaryGoal() == (CollectGoal.SurpriseGift_Yellow + (int)_Context.MatchColor))
                     {
                         if (_Target.IsCaged())
                         {

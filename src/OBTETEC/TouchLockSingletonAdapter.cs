@@ -1,6 +1,6 @@
 using UnityEngine;
 using Zenject;
-using Utils;
+using static Utils;
 
 namespace OBTETEC
 {

@@ -26,6 +26,12 @@ namespace OBTETEC
 
 			AddChainLink(_TriggerredIn);
 		}
+		public TriggerContext(ETriggerContext _Context, Block _TriggerredIn) : this(_Context, new List<Block>() { _TriggerredIn })
+		{
+		}
+		public TriggerContext(Block _TriggerredIn) : this(ETriggerContext.PlayerTap, _TriggerredIn)
+		{
+		}
 
 		/// <summary>
 		/// Counts finalizers still running; FinalizeTrigger waits until it drops back to zero.

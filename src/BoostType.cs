@@ -1,0 +1,4 @@
+public enum BoostType
+{
+    None, Mouse, Dynamite, YarnBall, SuperKitty, Duster, Laser, Scoop, Paw, Swap, DoubleClick, Count
+}

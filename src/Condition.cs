@@ -1,0 +1,7 @@
+public class Condition
+{
+    public virtual bool Check()
+    {
+        return true;
+    }
+}

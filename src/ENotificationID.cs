@@ -1,0 +1,4 @@
+public enum ENotificationID
+{
+    CatTreeAvailable1 = 6, CatTreeAvailable2 = 7, WelcomePackageImminentExpiry = 8
+}

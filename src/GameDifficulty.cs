@@ -1,0 +1,4 @@
+public enum GameDifficulty
+{
+    Normal, Hard
+}

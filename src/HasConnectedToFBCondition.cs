@@ -1,0 +1,7 @@
+public class HasConnectedToFBCondition : Condition
+{
+    public override bool Check()
+    {
+        return GameData.IsFacebookLogged();
+    }
+}

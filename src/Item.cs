@@ -1,0 +1,7 @@
+public enum Item
+{
+    booster,
+    coins,
+    lifeRefill,
+    infiniteLives
+}

@@ -1,0 +1,7 @@
+public class LeadboardPlayerData
+{
+    public string userID;
+    public string Name;
+    public int score;
+    public int position;
+}

@@ -1,0 +1,4 @@
+public enum LifeTransmissionType
+{
+    Sent, SentBack, Asked
+}

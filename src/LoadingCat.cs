@@ -1,0 +1,4 @@
+// Blocking "please wait" window shown while the game waits for a network answer.
+public class LoadingCat : Menu
+{
+}

@@ -1,0 +1,4 @@
+public enum Music
+{
+    world, game, levelWon, levelWonPerfect, levelFailed, outOfMoves
+}

@@ -1,0 +1,7 @@
+namespace OBTETEC
+{
+    public enum BlockEffect
+    {
+        None, Cage, Bubble, Pumpkin, Pumpkin1
+    }
+}

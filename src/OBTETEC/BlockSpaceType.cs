@@ -1,0 +1,7 @@
+namespace OBTETEC
+{
+    public enum BlockSpaceType
+    {
+        Normal, Ghost, Blocking
+    }
+}

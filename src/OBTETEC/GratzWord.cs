@@ -1,0 +1,7 @@
+namespace OBTETEC
+{
+    public enum GratzWord
+    {
+        Nice, Awesome, Wonderful
+    }
+}

@@ -1,0 +1,7 @@
+namespace OBTETEC
+{
+    public enum HighlightType
+    {
+        None, Blocks, Boost
+    }
+}

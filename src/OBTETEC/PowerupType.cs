@@ -1,0 +1,7 @@
+namespace OBTETEC
+{
+    public enum PowerupType
+    {
+        None, Mouse, Dynamite, YarnBall
+    }
+}

@@ -1,0 +1,7 @@
+namespace OBTETEC
+{
+    public enum TutorialAction
+    {
+        Continue, TapBlock, TapBoost
+    }
+}

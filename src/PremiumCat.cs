@@ -1,0 +1,4 @@
+public enum PremiumCat
+{
+    Welcome, Halloween, Christmas
+}

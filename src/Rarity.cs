@@ -1,0 +1,4 @@
+public enum Rarity
+{
+    Common, Rare, Epic
+}

@@ -1,0 +1,4 @@
+public enum RewardSprites
+{
+    Coins, Lifes, InfiniteLifes
+}

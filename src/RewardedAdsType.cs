@@ -1,0 +1,4 @@
+public enum RewardedAdsType
+{
+    GetCoins, GetLifes, RetryCTC, GetRandomBooster, GetRandomPowerUp, GetMemoryModeCoins
+}

@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+public class ShopContents
+{
+    public string versionNumber;
+    public List<ShopTileData> tiles = new List<ShopTileData>();
+}

@@ -1,0 +1,7 @@
+public class VideoAdCard
+{
+    public enum CardSpawner
+    {
+        shop
+    }
+}
