@@ -2,6 +2,7 @@ namespace OBTETEC
 {
     public enum EFinalAction
     {
-        None, Nothing, Collect, CollectByPowerup, CollectByFallOver, PopBubbleAndCollect, ExplodeBubbleAndCollect, UnCage, UnCageAndCollect, Active, Move, RemoveCharge, CreateOnBoard
+        None, Nothing, Collect, PopBubbleAndCollect, ExplodeBubbleAndCollect, UnCage, UnCageAndCollect, Active, Move, RemoveCharge, CreateOnBoard,
+        CollectByPowerup = Collect, CollectByFallOver = RemoveCharge
     }
 }
