@@ -21,7 +21,7 @@ namespace UnityEngine
             if (s_Ticker == null)
             {
                 s_Items.Clear();
-                var go = new GameObject("AnimationTicker");
+                var go = new GameObject("[AnimationTicker]");
                 DontDestroyOnLoad(go);
                 s_Ticker = go.AddComponent<AnimationTicker>();
             }
@@ -134,14 +134,9 @@ namespace UnityEngine
 
         public AnimationClip clip;
 
-        bool Running
-        {
-            get { return enabled && gameObject.activeInHierarchy; }
-        }
-
         public bool isPlaying
         {
-            get { return Running && m_States.Exists(s => s.enabled); }
+            get { return isActiveAndEnabled && m_States.Exists(s => s.enabled); }
         }
 
         public AnimationState this[string name]
@@ -178,7 +173,7 @@ namespace UnityEngine
         public bool Play(string animation)
         {
             AnimationState state = this[animation];
-            if (state == null || !Running)
+            if (state == null || !isActiveAndEnabled)
             {
                 return false;
             }
@@ -216,7 +211,7 @@ namespace UnityEngine
 
         bool IAnimTick.Tick(float dt)
         {
-            if (!Running)
+            if (!isActiveAndEnabled)
             {
                 Stop();
                 return false;
@@ -338,7 +333,7 @@ namespace UnityEngine
 
         bool IAnimTick.Tick(float dt)
         {
-            if (!enabled || !gameObject.activeInHierarchy)
+            if (!isActiveAndEnabled)
             {
                 return true;
             }

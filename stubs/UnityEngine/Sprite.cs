@@ -6,7 +6,8 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
-        public Material material { get; set; }
+        private Material m_Material;
+        public Material material { get { return m_Material ?? (m_Material = new Material((Shader)null)); } set { m_Material = value; } }
 
         public string sortingLayerName
         {

@@ -87,8 +87,6 @@ namespace UnityEngine.UI
         {
             public string text;
 
-            public OptionData() { }
-
             public OptionData(string text)
             {
                 this.text = text;
@@ -170,8 +168,6 @@ namespace UnityEngine.UI
 
     public abstract class LayoutGroup : UIBehaviour
     {
-        public float spacing { get; set; }
-
         protected void Arrange(int axis)
         {
             var rt = transform as RectTransform;
@@ -192,12 +188,12 @@ namespace UnityEngine.UI
                 if (axis == 0)
                 {
                     p.x = cursor + c.rect.width * c.pivot.x;
-                    cursor += c.rect.width + spacing;
+                    cursor += c.rect.width;
                 }
                 else
                 {
                     p.y = cursor - c.rect.height * (1 - c.pivot.y);
-                    cursor -= c.rect.height + spacing;
+                    cursor -= c.rect.height;
                 }
                 c.localPosition = p;
             }
