@@ -1,0 +1,152 @@
+// Stand-in for the game's own servers (shop config, promo codes, receipt check, lives inbox, analytics): starts them on 127.0.0.1 and hosts the shared HTTP loop.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace GameServers
+{
+    public static class Servers
+    {
+        internal static readonly object Lock = new object();
+        static readonly List<HttpListener> s_Listeners = new List<HttpListener>();
+
+        public static void StartAll()
+        {
+            lock (Lock)
+            {
+                if (s_Listeners.Count > 0)
+                {
+                    return;
+                }
+                if (ShopConfigServer.Json == null)
+                {
+                    Reset();
+                }
+                Start(ShopConfigServer.Handle, "SHOP_CONFIG_URL", "http://127.0.0.1:3010", "CONNECTION_CHECK_URL", "http://127.0.0.1:3010/configuration");
+                Start(PromoCodeServer.Handle, "PROMO_CODE_URL", "http://127.0.0.1:3003/");
+                Start(ReceiptServer.Handle, "RECEIPT_CHECK_URL", "http://127.0.0.1:3004");
+                Start(LivesServer.Handle, "LIVES_SERVER_URL", "http://127.0.0.1:3005/LifeRequest/");
+                Start(AnalyticsServer.Handle, "ANALYTICS_URL", "http://127.0.0.1:3006");
+            }
+        }
+
+        public static void StopAll()
+        {
+            lock (Lock)
+            {
+                foreach (HttpListener listener in s_Listeners)
+                {
+                    listener.Close();
+                }
+                s_Listeners.Clear();
+            }
+        }
+
+        public static void Reset()
+        {
+            lock (Lock)
+            {
+                ShopConfigServer.SetVersion(null);
+                ReceiptServer.Checked.Clear();
+                PromoCodeServer.Redeemed.Clear();
+                LivesServer.Transmissions.Clear();
+                AnalyticsServer.Posted.Clear();
+            }
+        }
+
+        static void Start(Func<HttpListenerRequest, string, (int, string)> handler, params string[] settings)
+        {
+            string[] urls = new string[settings.Length / 2];
+            for (int i = 0; i < urls.Length; i++)
+            {
+                urls[i] = Environment.GetEnvironmentVariable(settings[2 * i]) ?? settings[2 * i + 1];
+            }
+            int port = new Uri(urls[0]).Port;
+            HttpListener listener = Listen(port);
+            if (listener == null)
+            {
+                int free = FreePort();
+                listener = Listen(free);
+                for (int i = 0; i < urls.Length; i++)
+                {
+                    if (new Uri(urls[i]).Port == port)
+                    {
+                        Environment.SetEnvironmentVariable(settings[2 * i], urls[i].Replace(":" + port, ":" + free));
+                    }
+                }
+            }
+            s_Listeners.Add(listener);
+            new Thread(() => Serve(listener, handler)) { IsBackground = true }.Start();
+        }
+
+        static HttpListener Listen(int port)
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            try
+            {
+                listener.Start();
+                return listener;
+            }
+            catch (HttpListenerException)
+            {
+                listener.Close();
+                return null;
+            }
+        }
+
+        static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        static void Serve(HttpListener listener, Func<HttpListenerRequest, string, (int, string)> handler)
+        {
+            while (true)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                (int status, string text) reply;
+                try
+                {
+                    string body = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+                    lock (Lock)
+                    {
+                        reply = handler(context.Request, body);
+                    }
+                }
+                catch (Exception e)
+                {
+                    reply = (400, e.Message);
+                }
+                byte[] bytes = Encoding.UTF8.GetBytes(reply.text);
+                context.Response.StatusCode = reply.status;
+                context.Response.ContentType = reply.text.StartsWith("[") || reply.text.StartsWith("{") ? "application/json" : "text/plain";
+                context.Response.ContentLength64 = bytes.Length;
+                try
+                {
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+    }
+}
