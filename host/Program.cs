@@ -1,0 +1,27 @@
+// Stands in for the Unity player: starts the game scene, then runs the commands read from standard input.
+using System;
+
+namespace GameHost
+{
+    public static class Program
+    {
+        public static int Main()
+        {
+            Host.Start();
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                try
+                {
+                    Console.Write(Host.Run(line));
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine(line + ": " + e.Message);
+                }
+            }
+            GameServers.Servers.StopAll();
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using GameHost;
+using OBTETEC;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class StartTests : GameTestBase
+    {
+        [Fact]
+        public void AFreshProfileReachesTheMapWithItsLivesAndCoinsOnTheHud()
+        {
+            Host.Start();
+
+            Assert.Empty(Debug.Errors);
+            Assert.Equal(GameState.Map, GameLoop.State);
+            Assert.Equal(GameData.GetLives().ToString(), Host.Counter("Lifes"));
+            Assert.Equal(GameData.GetCoins().ToString(), Host.Counter("Coins"));
+            Assert.Equal("5", Host.Counter("Lifes"));
+            Assert.Equal("100", Host.Counter("Coins"));
+            Assert.False(LevelsMap.IsLevelLocked(1));
+            Assert.True(LevelsMap.IsLevelLocked(2));
+            Assert.Equal(0, LevelsMap.Instance.CharacterLevelIndex);
+            Assert.Contains("near the cat: 1(open)<cat 2(locked)", Host.Show());
+
+            LevelManager before = LevelManager.Instance;
+            Engine.LoadScene("game");
+            Engine.Run(61);
+
+            Assert.Empty(Debug.Errors);
+            Assert.NotSame(before, LevelManager.Instance);
+            Assert.Equal(GameState.Map, GameLoop.State);
+            Assert.Equal("5", Host.Counter("Lifes"));
+        }
+    }
+}
