@@ -41,6 +41,7 @@ namespace GameHost
                 case "frames": Engine.Run(int.Parse(a[1])); return "";
                 case "wait": Engine.RunSeconds((float)Arg(a[1], typeof(float))); return "";
                 case "tap": return Tap(int.Parse(a[1]), int.Parse(a[2]));
+                case "key": Input.SetKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), a[1], true)); Engine.Frame(); return "";
                 case "touch": Touch(new Vector3((float)Arg(a[1], typeof(float)), (float)Arg(a[2], typeof(float)), 0f)); return "";
                 case "click": return Click(line.Substring(line.IndexOf("click") + 5));
                 case "show": return Show();
@@ -124,8 +125,15 @@ namespace GameHost
             {
                 s.AppendLine("menus open: " + Names(Get(menus, "m_openedMenus")) + "  queued: " + Names(Get(menus, "m_comingMenus")));
             }
-            s.AppendLine("hud: lives " + Counter("Lifes") + "  coins " + Counter("Coins") + "  stars " + StarBar() + HudGame());
+            var tiles = All<ShopBuyableTile>().Where(t => t.isActiveAndEnabled && t.Data != null).OrderBy(t => t.transform.GetSiblingIndex());
+            if (tiles.Any())
+            {
+                s.AppendLine("shop tiles: " + string.Join(", ", tiles.Select(t => t.Data.ProductId + " " + t.Data.LocalizedPrice)));
+            }
+            var boosts = Enum.GetValues(typeof(BoostType)).Cast<BoostType>().Where(b => GameData.GetBoosterCount(b) > 0).Select(b => b + ":" + GameData.GetBoosterCount(b));
+            s.AppendLine("hud: lives " + Counter("Lifes") + "  coins " + Counter("Coins") + "  stars " + StarBar() + (boosts.Any() ? "  boosters " + string.Join(" ", boosts) : "") + HudGame());
             s.Append(Map());
+            s.Append(ChallengeMap());
             s.Append(Board());
             s.AppendLine("texts:");
             foreach (Text t in All<Text>().Where(t => t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text) && t.GetComponentInParent<WorldMap>() == null))
@@ -143,7 +151,8 @@ namespace GameHost
                 return "";
             }
             string goals = string.Join(" ", LevelManager.GoalManager.GetGoalsCounts().Select(g => g.Key + ":" + g.Value));
-            return "  level " + level.CurrentLevelNumber + "  moves " + level.RemainingMoves + "  score " + LevelManager.Score + "  goals " + goals;
+            return "  level " + level.CurrentLevelNumber + "  moves " + level.RemainingMoves + "  score " + LevelManager.Score
+                + "  star bar " + level.progressBar.GetComponent<Image>().fillAmount.ToString("0.00") + "  goals " + goals;
         }
 
         static string StarBar()
@@ -165,7 +174,19 @@ namespace GameHost
             return "map: cat at level " + (map.CharacterLevelIndex + 1) + " of " + map.MaxLevel
                 + (numbers.Count == 0 ? "; no level loaded" : "; levels " + numbers.Min() + "-" + numbers.Max() + " loaded") + "; near the cat: "
                 + string.Join(" ", near.Select(l => l.Number + (l.IsLocked ? "(locked)" : "(open" + (l.StarCount > 0 ? "," + l.StarCount + "*" : "") + ")")
-                    + (l.Index == map.CharacterLevelIndex ? "<cat" : ""))) + "\n";
+                    + (l.Index == map.CharacterLevelIndex ? "<cat" : "")))
+                + string.Concat(loaded.Values.Cast<MapLevel>().Where(l => l.IsMemoryMode).Select(l => "; memory level " + l.Number)) + "\n";
+        }
+
+        static string ChallengeMap()
+        {
+            ChallengeManager cm = All<ChallengeManager>().FirstOrDefault();
+            if (cm == null || !cm.IsPlayerOnChallengeMap() || GameLoop.State != GameState.Map)
+            {
+                return "";
+            }
+            return "challenge map: " + string.Join(" ", All<ChallengeLevel>().Where(l => l.gameObject.activeInHierarchy).OrderBy(l => l.DisplayedIndex)
+                .Select(l => l.DisplayedIndex + "(level " + Get(l, "m_index") + ", " + Get(l, "m_State") + ")")) + "\n";
         }
 
         static string Board()
@@ -193,6 +214,7 @@ namespace GameHost
         {
             string t = b.BlockType.ToString();
             t = Array.IndexOf(new[] { "Yellow", "Red", "Blue", "Green", "Purple", "Orange" }, t) >= 0 ? t.Substring(0, 1) : t.Length > 4 ? t.Substring(0, 4) : t;
+            t = b.PotentialBooster != PowerupType.None ? t + "~" + b.PotentialBooster.ToString().Substring(0, 1) : t;
             return b.Effect != BlockEffect.None ? t + "+" : t;
         }
 

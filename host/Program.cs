@@ -7,6 +7,7 @@ namespace GameHost
     {
         public static int Main()
         {
+            UnityEngine.Random.InitState(1234);
             Host.Start();
             string line;
             while ((line = Console.ReadLine()) != null)

@@ -131,7 +131,7 @@ namespace GameHost
                 }
             }
             bool asset = Scene.IsAsset(owner.gameObject);
-            bool prefab = asset || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            bool prefab = asset || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || typeof(PooledObject).IsAssignableFrom(t);
             if (t == typeof(GameObject))
             {
                 return Child(owner, name, null, prefab).gameObject;

@@ -42,12 +42,17 @@ public class BoostIcon : MonoBehaviour
     public void InitBoost()
     {
         m_Locked = !GameData.IsBoosterUnlocked(Type);
+        Update();
+        Show(m_Lock, m_Locked);
+        Show(m_Selected, Selected);
+    }
+
+    void Update()
+    {
         if (m_Count != null)
         {
             m_Count.text = GameData.GetBoosterCount(Type).ToString();
         }
-        Show(m_Lock, m_Locked);
-        Show(m_Selected, Selected);
     }
 
     public void LockBoost()

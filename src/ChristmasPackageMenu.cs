@@ -59,8 +59,8 @@ public class ChristmasPackageMenu : Menu
     void InitChristmasPackage(IStoreController controller)
     {
         // Reference price shown beside the real one.
-        m_FakePrice.text = controller.products.WithID("com.ralralorgame.kittyjourney.fakepack1").metadata.localizedPriceString;
-        m_Price.text = controller.products.WithID("com.ralralorgame.kittyjourney.christmaspackage").metadata.localizedPriceString;
+        m_FakePrice.text = controller.products.WithID(UnityInAppsIntegration.FakeChristmasPackageInAppID).metadata.localizedPriceString;
+        m_Price.text = controller.products.WithID(UnityInAppsIntegration.ChristmasPackageInAppID).metadata.localizedPriceString;
     }
 
     protected override void OpenWindowInternal()
@@ -73,7 +73,7 @@ public class ChristmasPackageMenu : Menu
     {
         // Loading overlay stays stacked while the store handles the purchase.
         MenuManager.Instance.StackMenu<LoadingCat>();
-        UnityInAppsIntegration.Instance.BuyProduct("com.ralralorgame.kittyjourney.christmaspackage");
+        UnityInAppsIntegration.Instance.BuyProduct(UnityInAppsIntegration.ChristmasPackageInAppID);
     }
 
     #region Purchase

@@ -1753,9 +1753,8 @@ public class LevelManager : MonoBehaviour
                 m_GoalManager.Collect(newBlock);
                 // Each pre-boost takes a different block.
                 boardMatch.RemoveAt(id);
-
-                BoostMouse = false;
             }
+            BoostMouse = false;
         }
 
         if (BoostDynamite)

@@ -48,8 +48,7 @@ public class LifeTimerManager : MonoBehaviour
         }
         else
         {
-            // TimeCount adds at most one life per call. Any further backlog is added one life per
-            // frame while the timer stays at or below zero.
+            // TimeCount adds a life for each whole period of the backlog.
             TimeCount((float)secondsPassed);
             return true;
         }
@@ -63,7 +62,7 @@ public class LifeTimerManager : MonoBehaviour
 
         InitScript.RestLifeTimer -= tick;
 
-        if (InitScript.RestLifeTimer <= 0 && (InitScript.Lifes < InitScript.Instance.CapOfLife))
+        while (InitScript.RestLifeTimer <= 0 && (InitScript.Lifes < InitScript.Instance.CapOfLife))
         {
             InitScript.Instance.AddLife(1);
             ResetTimer();

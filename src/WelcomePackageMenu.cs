@@ -105,7 +105,7 @@ public class WelcomePackageMenu : Menu
             RewardStack.MakePowBoost(BoostType.Laser, 1),
         };
 
-        MenuManager.Instance.GetMenu<StarChestView>().Open(welcomePackageRewards.Select(x=>_converter.Convert(x)).ToArray());
+        MenuManager.Instance.GetMenu<StarChestView>().Open(welcomePackageRewards.Select(x=>_converter.Convert(x)).ToArray(), true);
         MenuManager.Instance.CloseMenu<WelcomePackageMenu>();
     }
 

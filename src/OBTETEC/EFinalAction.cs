@@ -2,7 +2,7 @@ namespace OBTETEC
 {
     public enum EFinalAction
     {
-        None, Nothing, Collect, PopBubbleAndCollect, ExplodeBubbleAndCollect, UnCage, UnCageAndCollect, Active, Move, RemoveCharge, CreateOnBoard,
-        CollectByPowerup = Collect, CollectByFallOver = RemoveCharge
+        None, Nothing, Collect, PopBubbleAndCollect, ExplodeBubbleAndCollect, UnCage, UnCageAndCollect, Active, Move, RemoveCharge,
+        CollectByPowerup = Collect, CollectByFallOver = RemoveCharge, CreateOnBoard = Collect
     }
 }

@@ -2,6 +2,7 @@ namespace OBTETEC
 {
     public enum ETriggerContext
     {
-        PlayerTap, MatchNear, PowerUp, YarnBall, DoubleYarnBall, Laser, Duster, Scoop, Paw, Swap, Move, MovedInto, Transform, Passive, EndAction, PreWin, Submit, WentBottomLine
+        PlayerTap, MatchNear, PowerUp, YarnBall, DoubleYarnBall, Laser, Duster, Scoop, Paw, Swap, Move, MovedInto, Transform, EndAction, PreWin, Submit, WentBottomLine,
+        Passive = PlayerTap
     }
 }

@@ -21,13 +21,13 @@ namespace OBTETEC {
 
         void Start() {
             m_currEvt = null;
+            GameLoop.OnMapState += HandleMapState;
             m_quest = QuestManager.Instance.MakeQuest("MemoryMode", I2.Loc.ScriptLocalization.Quest_3StarsChallengeTitle, QuestManager.Instance.QuestIcon3Star, new RewardStack[] { RewardStack.MakeRandomPowerup(1), RewardStack.MakeRandomBooster(1, false) });
             m_quest.AddCondition(ConditionManager.Instance.MakeLevelReachedCondition(61));
             m_quest.AddCondition(ConditionManager.Instance.MakeHasLessThanPerfectLevelCondition());
             m_quest.AddCondition(ConditionManager.Instance.MakeQuestNotCompletedTodayCondition(m_quest));
             m_quest.OnConditionsStatusChange += HandleQuestConditionsStatusChange;
             m_quest.OnRenew += HandleQuestRenew;
-            GameLoop.OnMapState += HandleMapState;
             GameLoop.OnEnterGame += HandleEnterGame;
             m_quest.OnClickStart += HandleQuestOnClickStart;
             SetupIfConditionsAreMet();
