@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using OBTETEC;
+using OBTETEC.Charms;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -132,6 +133,7 @@ namespace GameHost
             }
             var boosts = Enum.GetValues(typeof(BoostType)).Cast<BoostType>().Where(b => GameData.GetBoosterCount(b) > 0).Select(b => b + ":" + GameData.GetBoosterCount(b));
             s.AppendLine("hud: lives " + Counter("Lifes") + "  coins " + Counter("Coins") + "  stars " + StarBar() + (boosts.Any() ? "  boosters " + string.Join(" ", boosts) : "") + HudGame());
+            s.Append(EquippedCharm());
             s.Append(Map());
             s.Append(ChallengeMap());
             s.Append(Board());
@@ -153,6 +155,16 @@ namespace GameHost
             string goals = string.Join(" ", LevelManager.GoalManager.GetGoalsCounts().Select(g => g.Key + ":" + g.Value));
             return "  level " + level.CurrentLevelNumber + "  moves " + level.RemainingMoves + "  score " + LevelManager.Score
                 + "  star bar " + level.progressBar.GetComponent<Image>().fillAmount.ToString("0.00") + "  goals " + goals;
+        }
+
+        // The equipped charm and, in a level, its meter: blocks of the goal colour popped of those needed.
+        static string EquippedCharm()
+        {
+            CharmManager charms = UnityEngine.Object.FindObjectOfType<Zenject.SceneContext>()?.Container.Resolve<CharmManager>();
+            CharmView view = All<CharmView>().FirstOrDefault();
+            Charm c = charms?.Equipped;
+            return charms == null ? "" : "charm: " + (c == null ? "none" : c.GetName() + " (level " + c.GetLevel() + ", " + c.DuplicateCount + " duplicates)")
+                + (view != null && view.isActiveAndEnabled ? "  meter " + view.Progression.text + " " + Get(charms, "_goalType") : "") + "\n";
         }
 
         static string StarBar()
@@ -185,7 +197,7 @@ namespace GameHost
             {
                 return "";
             }
-            return "challenge map: " + string.Join(" ", All<ChallengeLevel>().Where(l => l.gameObject.activeInHierarchy).OrderBy(l => l.DisplayedIndex)
+            return "challenge map: " + string.Join(" ", All<ChallengeLevel>().Where(l => l.gameObject.activeInHierarchy && l.DisplayedIndex > 0).OrderBy(l => l.DisplayedIndex)
                 .Select(l => l.DisplayedIndex + "(level " + Get(l, "m_index") + ", " + Get(l, "m_State") + ")")) + "\n";
         }
 

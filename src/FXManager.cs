@@ -44,6 +44,7 @@ public class FXManager : MonoBehaviour
             GameObject trail = new GameObject("Trail");
             trail.AddComponent<TrailRenderer>();
             trail.AddComponent<ParticleSystemRenderer>();
+            trail.AddComponent<ParticleSystem>();
             trail.transform.SetParent(go.transform, false);
             GameObject canvas = new GameObject("Canvas");
             canvas.AddComponent<Canvas>();

@@ -119,7 +119,6 @@ public class ShopManager : MonoBehaviour
                     else
                     {
                         canShowMenu = false;
-                        ReadAndApplyStoredConfiguration();
                     }
                 }));
             }, !UseLiveConfig));

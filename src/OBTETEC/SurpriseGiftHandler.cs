@@ -256,9 +256,9 @@ namespace OBTETEC
         private BlockType GetColor(BlockType yellowBlock, BlockType normalBlock)
         {
             // Assumes each coloured family has the same layout as the default block types, offset
-            // from Alarm_Yellow. For example, yellowBlock = Alarm_Yellow + 2 combined with normal
-            // type N gives N + 2.
-            return (BlockType)((int)yellowBlock + (int)normalBlock - (int)BlockType.Alarm_Yellow);
+            // from Yellow. For example, Alarm_Yellow combined with normal type Yellow + 2 gives
+            // Alarm_Yellow + 2.
+            return (BlockType)((int)yellowBlock + (int)normalBlock - (int)BlockType.Yellow);
         }
     }
 }

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace OBTETEC
 {
     /// <summary>
-    /// Counts down the remaining items of one toy goal; only popped bubbles holding the matching
-    /// toy progress it.
+    /// Counts down the remaining items of one toy goal; the matching toy collected on the bottom
+    /// row, or popped from its bubble, progresses it.
     /// </summary>
     public class ToyGoalHandler : GoalHandler
     {
@@ -37,6 +37,7 @@ namespace OBTETEC
                 {
                     switch (resultingAction.Value)
                     {
+                        case EFinalAction.Collect:
                         case EFinalAction.PopBubbleAndCollect:
                             if ( m_Goal == resultingAction.Key.AsToyGoal())
                             {
