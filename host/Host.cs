@@ -44,8 +44,10 @@ namespace GameHost
                 case "tap": return Tap(int.Parse(a[1]), int.Parse(a[2]));
                 case "key": Input.SetKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), a[1], true)); Engine.Frame(); return "";
                 case "touch": Touch(new Vector3((float)Arg(a[1], typeof(float)), (float)Arg(a[2], typeof(float)), 0f)); return "";
+                case "drag": Drag(new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[3]), F(a[4])), a.Length > 5 ? int.Parse(a[5]) : 10); return "";
                 case "click": return Click(line.Substring(line.IndexOf("click") + 5));
                 case "show": return Show();
+                case "account": Environment.SetEnvironmentVariable("FB_ACCOUNT_FILE", a.Length > 1 ? a[1] : null); return "";
             }
             return "unknown command: " + line + "\n";
         }
@@ -70,6 +72,40 @@ namespace GameHost
             Input.SetMouse(screen, false);
             Input.SetTouches(new UnityEngine.Touch { position = screen, phase = TouchPhase.Ended });
             Engine.Frame();
+        }
+
+        // A finger pressed at one screen point, moved to another over some frames and lifted; the top menu, when it
+        // handles drags, gets the pointer's drag events (there is no raycast).
+        public static void Drag(Vector2 from, Vector2 to, int frames)
+        {
+            Menu top = MenuManager.Instance?.GetOnTopMenu();
+            GameObject ui = top is IDragHandler ? top.gameObject : null;
+            if (ui != null)
+            {
+                ExecuteEvents.PointerDown(ui, from);
+            }
+            Vector2 p = from;
+            for (int i = 0; i <= frames + 1; i++)
+            {
+                Vector2 next = from + (to - from) * Mathf.Clamp01((float)i / frames);
+                if (ui != null && i > 0 && i <= frames)
+                {
+                    ExecuteEvents.DragTo(next);
+                }
+                Input.SetMouse(next, i <= frames);
+                Input.SetTouches(new UnityEngine.Touch { position = next, deltaPosition = next - p, phase = i == 0 ? TouchPhase.Began : i > frames ? TouchPhase.Ended : TouchPhase.Moved });
+                p = next;
+                Engine.Frame();
+            }
+            if (ui != null)
+            {
+                ExecuteEvents.PointerUp();
+            }
+        }
+
+        static float F(string s)
+        {
+            return (float)Arg(s, typeof(float));
         }
 
         // "Component.Method [args]" calls that method on the scene's component (as a scene's OnClick would); a name clicks
@@ -133,6 +169,7 @@ namespace GameHost
             }
             var boosts = Enum.GetValues(typeof(BoostType)).Cast<BoostType>().Where(b => GameData.GetBoosterCount(b) > 0).Select(b => b + ":" + GameData.GetBoosterCount(b));
             s.AppendLine("hud: lives " + Counter("Lifes") + "  coins " + Counter("Coins") + "  stars " + StarBar() + (boosts.Any() ? "  boosters " + string.Join(" ", boosts) : "") + HudGame());
+            s.Append(Options());
             s.Append(EquippedCharm());
             s.Append(Map());
             s.Append(ChallengeMap());
@@ -155,6 +192,15 @@ namespace GameHost
             string goals = string.Join(" ", LevelManager.GoalManager.GetGoalsCounts().Select(g => g.Key + ":" + g.Value));
             return "  level " + level.CurrentLevelNumber + "  moves " + level.RemainingMoves + "  score " + LevelManager.Score
                 + "  star bar " + level.progressBar.GetComponent<Image>().fillAmount.ToString("0.00") + "  goals " + goals;
+        }
+
+        // The volumes applied, the language, the device's notification switch and the notifications it has scheduled.
+        static string Options()
+        {
+            UTNotifications.Manager device = UTNotifications.Manager.Instance;
+            return "settings: sound " + All<SFXManager>().FirstOrDefault()?.Volume + "  music " + All<MusicManager>().FirstOrDefault()?.Volume
+                + "  language " + I2.Loc.LocalizationManager.CurrentLanguage + "  notifications " + (device.NotificationsEnabled() ? "on" : "off") + "\n"
+                + string.Concat(device.ScheduledNotifications.OrderBy(n => n.TriggerTime).Select(n => "  notification " + n.Id + " at " + n.TriggerTime.ToString("yyyy-MM-dd HH:mm") + ": " + n.Text + "\n"));
         }
 
         // The equipped charm and, in a level, its meter: blocks of the goal colour popped of those needed.
@@ -183,7 +229,9 @@ namespace GameHost
             var loaded = (IDictionary)Get(map, "m_LoadedLevels");
             var near = loaded.Values.Cast<MapLevel>().Where(l => Math.Abs(l.Index - map.CharacterLevelIndex) <= 4).OrderBy(l => l.Index);
             var numbers = loaded.Values.Cast<MapLevel>().Select(l => l.Number).ToList();
-            return "map: cat at level " + (map.CharacterLevelIndex + 1) + " of " + map.MaxLevel
+            MapLevel centre = loaded.Values.Cast<MapLevel>().OrderBy(l => Math.Abs(l.transform.position.y)).FirstOrDefault();
+            return "map: cat (skin " + GameData.GetSkin() + " " + GameData.GetSkinType() + ") at level " + (map.CharacterLevelIndex + 1) + " of " + map.MaxLevel
+                + (centre == null ? "" : "; level " + centre.Number + " at the centre")
                 + (numbers.Count == 0 ? "; no level loaded" : "; levels " + numbers.Min() + "-" + numbers.Max() + " loaded") + "; near the cat: "
                 + string.Join(" ", near.Select(l => l.Number + (l.IsLocked ? "(locked)" : "(open" + (l.StarCount > 0 ? "," + l.StarCount + "*" : "") + ")")
                     + (l.Index == map.CharacterLevelIndex ? "<cat" : "")))

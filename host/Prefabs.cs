@@ -56,6 +56,12 @@ namespace GameHost
                     return Make(name, typeof(QuestMenuItem));
                 case "Mailbox":
                     return Make(name, typeof(Image), typeof(MailBoxItem));
+                case "LifeRequest":
+                    return Make(name, new[] { typeof(Image), typeof(Button), typeof(LifeRequestView) }, p => Child(p, "FriendText", typeof(Text)).GetComponent<Text>().text = "{0} {1}");
+                case "InvitableFriend":
+                    GameObject friend = Make(name, typeof(Image), typeof(FacebookFriendPrefab));
+                    friend.AddComponent<Button>().onClick.AddListener(friend.GetComponent<FacebookFriendPrefab>().OnClicked);
+                    return friend;
                 case "TopObjective":
                     return Make(name, typeof(Image), typeof(TopObjectivePrefabController), p =>
                     {

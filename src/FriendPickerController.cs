@@ -107,6 +107,8 @@ public class FriendPickerController : IInitializable
         }
 
         _friends.Collection.Clear();
+        // Opened before the cells are made: their buttons are looked up among active objects.
+        MonoBehaviourSingleton<MenuManager>.Instance.StackMenu<FriendPicker>();
         foreach (var friend in FacebookManager.Friends)
         {
             // The player's own account is left out of the friend list.
@@ -117,7 +119,6 @@ public class FriendPickerController : IInitializable
                 Data = friend,
             });
         }
-        MonoBehaviourSingleton<MenuManager>.Instance.StackMenu<FriendPicker>();
     }
 
     private void ClickOnFriend(SelectableFriend data, FriendPickerCell view, ReactiveCollection<SelectableFriend> collection)

@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Facebook.Unity;
+using PlayFab;
+using PlayFab.ClientModels;
 using UnityEngine;
 using Zenject;
 
@@ -65,6 +67,7 @@ public class NetworkManager : MonoBehaviour
             {
                 dataManager.SyncData();
                 friendsManager.LoadFriends();
+                MonoBehaviourSingleton<MenuManager>.Instance.CloseMenu<LoadingCat>();
                 if (OnFBLoginEvent != null)
                     OnFBLoginEvent();
             }
@@ -150,8 +153,8 @@ public class NetworkManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Facebook friends and the level leaderboard. Friends are known by their Facebook ids only, so
-    /// the leaderboard holds the player's own score.
+    /// Facebook friends and the level leaderboard. A friend's server account is found from their
+    /// Facebook id; their level, stars and scores are read from its saved data.
     /// </summary>
     public class FriendsManager
     {
@@ -165,21 +168,75 @@ public class NetworkManager : MonoBehaviour
                 you.Name = InitScript.playerName;
                 FacebookManager.Friends.Clear();
                 FacebookManager.Friends.Add(you);
+                var ids = new List<string>();
                 foreach (Dictionary<string, object> friend in (List<object>)_Result.ResultDictionary["data"])
-                    FacebookManager.Friends.Add(new FriendData { FacebookID = (string)friend["id"], userID = (string)friend["id"], Name = (string)friend["name"] });
+                {
+                    ids.Add((string)friend["id"]);
+                    FacebookManager.Friends.Add(new FriendData { FacebookID = (string)friend["id"], Name = (string)friend["name"] });
+                }
                 FacebookManager.Instance.GetFriendsPicture();
+                PlayFabClientAPI.GetPlayFabIDsFromFacebookIDs(new GetPlayFabIDsFromFacebookIDsRequest { FacebookIDs = ids }, _Ids =>
+                {
+                    foreach (FacebookPlayFabIdPair pair in _Ids.Data)
+                        if (pair.PlayFabId != null)
+                            LoadProgress(FacebookManager.Friends.Find(f => f.FacebookID == pair.FacebookId), pair.PlayFabId);
+                }, _Error => Debug.Log(_Error.ErrorMessage));
+            });
+        }
+
+        void LoadProgress(FriendData _Friend, string _PlayFabId)
+        {
+            _Friend.userID = _PlayFabId;
+            GetData(_PlayFabId, new List<string> { GameData.c_LastUnlockedLevel, GameData.c_TotalStars }, _Data =>
+            {
+                _Friend.StarCount = Read(_Data, GameData.c_TotalStars, 0);
+                _Friend.lastUnlockedLevel = Read(_Data, GameData.c_LastUnlockedLevel, 1);
+                if (OnFriendOnMapLoaded != null)
+                    OnFriendOnMapLoaded(_Friend);
             });
         }
 
         public void GetLeadboardOnLevel()
         {
             int level = GameData.GetOpenLevel();
-            leadboardList = new List<LeadboardPlayerData>
+            string key = GameData.c_Score + level;
+            var list = new List<LeadboardPlayerData>
             {
                 new LeadboardPlayerData { userID = UserID, Name = InitScript.playerName, score = Mathf.Max(0, GameData.GetScore(level)) }
             };
-            if (OnLevelLeadboardLoaded != null)
-                OnLevelLeadboardLoaded();
+            int pending = 1;
+            Action done = () =>
+            {
+                if (--pending > 0)
+                    return;
+                leadboardList = list;
+                if (OnLevelLeadboardLoaded != null)
+                    OnLevelLeadboardLoaded();
+            };
+            foreach (FriendData friend in FacebookManager.Friends)
+            {
+                if (friend.userID == null || Instance.IsYou(friend.userID))
+                    continue;
+                pending++;
+                GetData(friend.userID, new List<string> { key }, _Data =>
+                {
+                    list.Add(new LeadboardPlayerData { userID = friend.userID, Name = friend.Name, score = Read(_Data, key, 0) });
+                    done();
+                });
+            }
+            done();
+        }
+
+        static void GetData(string _PlayFabId, List<string> _Keys, Action<Dictionary<string, UserDataRecord>> _Callback)
+        {
+            PlayFabClientAPI.GetUserData(new GetUserDataRequest { PlayFabId = _PlayFabId, Keys = _Keys }, _Result => _Callback(_Result.Data),
+                _Error => _Callback(new Dictionary<string, UserDataRecord>()));
+        }
+
+        static int Read(Dictionary<string, UserDataRecord> _Data, string _Key, int _Default)
+        {
+            UserDataRecord record;
+            return _Data.TryGetValue(_Key, out record) ? int.Parse(record.Value) : _Default;
         }
     }
 }

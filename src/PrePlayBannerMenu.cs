@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Banner shown while a level prepares; when it ends the board is launched.
+/// Banner shown while a level prepares; when it ends the level waits for its popup, then the board is launched.
 /// </summary>
 public class PrePlayBannerMenu : MonoBehaviourSingleton<PrePlayBannerMenu>
 {
@@ -29,7 +29,8 @@ public class PrePlayBannerMenu : MonoBehaviourSingleton<PrePlayBannerMenu>
         SetBannerActive(true);
         yield return new WaitForSeconds(c_Duration);
         SetBannerActive(false);
-        LevelManager.Instance.LaunchGame();
+        // GameLoop launches the board from there, after the charms' first-time tip if one is due.
+        OBTETEC.GameLoop.State = GameState.WaitForPopup;
     }
 
     void SetBannerActive(bool _Active)

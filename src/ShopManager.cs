@@ -119,6 +119,7 @@ public class ShopManager : MonoBehaviour
                     else
                     {
                         canShowMenu = false;
+                        ReadAndApplyStoredConfiguration();
                     }
                 }));
             }, !UseLiveConfig));

@@ -7,6 +7,6 @@ public class WorldMapScrollToTarget : MonoBehaviour
 
     public void SmoothScrollToTarget()
     {
-        LevelsMap.Instance.ScrollOrJumpToLevel(GameData.GetLastUnlockedLevelUnclamped(), false);
+        LevelsMap.Instance.ScrollOrJumpToLevel(GameData.GetLastUnlockedLevelUnclamped() - 1, false);
     }
 }

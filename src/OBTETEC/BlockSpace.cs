@@ -672,6 +672,11 @@ namespace OBTETEC
 					newBlock.Setup(m_Board, this, _Type, _SpawnFade, _Effect);
 				}
 				break;
+			// A colour bomb is the yarn ball of its colour; both families follow the colour order.
+			case BlockType.BombColor0: case BlockType.BombColor1: case BlockType.BombColor2:
+			case BlockType.BombColor3: case BlockType.BombColor4: case BlockType.BombColor5:
+				SpawnBlock(BlockType.YarnBall_Yellow + (_Type - BlockType.BombColor0), _Effect, _OptionnalParam, _SpawnFade);
+				break;
 			case BlockType.Group1: case BlockType.Group2: case BlockType.Group3: case BlockType.Group4: case BlockType.Group5:
 			case BlockType.Group6: case BlockType.Group7: case BlockType.Group8: case BlockType.Group9: case BlockType.Group10:
 			case BlockType.Group11:

@@ -237,7 +237,15 @@ namespace DG.Tweening
                 }
                 else if (e.At <= time && e.At > m_Prev && !quiet)
                 {
-                    e.Callback();
+                    // As in DOTween's safe mode: a failing callback is reported and the sequence goes on.
+                    try
+                    {
+                        e.Callback();
+                    }
+                    catch (Exception x)
+                    {
+                        Debug.LogWarning("An error inside a tween callback was taken care of: " + x);
+                    }
                 }
             }
             m_Prev = time;

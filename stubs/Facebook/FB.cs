@@ -51,6 +51,12 @@ namespace Facebook.Unity
         public string UserId { get; private set; }
         public IEnumerable<string> Permissions { get; private set; }
 
+        // The user a token of this stand-in was issued to, as a server checking the token with Facebook learns it.
+        internal static string UserOf(string tokenString)
+        {
+            return tokenString != null && tokenString.StartsWith("token-") ? tokenString.Substring(6) : null;
+        }
+
         internal AccessToken(string tokenString, string userId, IEnumerable<string> permissions)
         {
             TokenString = tokenString;

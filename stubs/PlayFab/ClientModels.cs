@@ -34,6 +34,22 @@ namespace PlayFab.ClientModels
         public string AccessToken;
     }
 
+    public class GetPlayFabIDsFromFacebookIDsRequest
+    {
+        public List<string> FacebookIDs;
+    }
+
+    public class FacebookPlayFabIdPair
+    {
+        public string FacebookId;
+        public string PlayFabId;
+    }
+
+    public class GetPlayFabIDsFromFacebookIDsResult
+    {
+        public List<FacebookPlayFabIdPair> Data;
+    }
+
     public class LinkAndroidDeviceIDRequest
     {
         public string AndroidDevice;

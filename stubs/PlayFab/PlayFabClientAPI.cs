@@ -1,4 +1,4 @@
-// Stand-in for PlayFab's client API (PlayFab): a game-server stand-in keeping accounts, links, names and user data in a file under persistentDataPath.
+// Stand-in for PlayFab's client API (PlayFab): a game-server stand-in keeping accounts, links, names and user data in a file under persistentDataPath; answers arrive on the next frame.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,11 +47,51 @@ namespace PlayFab
 
         static bool Fail(Action<PlayFabError> errorCallback, string message)
         {
-            if (errorCallback != null)
-            {
-                errorCallback(new PlayFabError { ErrorMessage = message });
-            }
+            Answer(errorCallback, new PlayFabError { ErrorMessage = message });
             return false;
+        }
+
+        // The answer reaches its callback on the next frame, as the real client's web requests do.
+        static void Answer<T>(Action<T> callback, T answer)
+        {
+            if (callback != null)
+            {
+                Answers.Add(() => callback(answer));
+            }
+        }
+
+        sealed class Answers : MonoBehaviour
+        {
+            static Answers s_Instance;
+            readonly List<Action> m_Queue = new List<Action>();
+
+            internal static void Add(Action answer)
+            {
+                if (s_Instance == null)
+                {
+                    var go = new GameObject("[PlayFab]");
+                    DontDestroyOnLoad(go);
+                    s_Instance = go.AddComponent<Answers>();
+                }
+                s_Instance.m_Queue.Add(answer);
+            }
+
+            void Update()
+            {
+                Action[] due = m_Queue.ToArray();
+                m_Queue.Clear();
+                foreach (Action answer in due)
+                {
+                    try
+                    {
+                        answer();
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
+                }
+            }
         }
 
         static bool LoggedIn(Store store, Action<PlayFabError> errorCallback)
@@ -93,10 +133,7 @@ namespace PlayFab
             store.Links[key] = playFabId;
             Save(store);
             s_PlayFabId = playFabId;
-            if (resultCallback != null)
-            {
-                resultCallback(new LoginResult { PlayFabId = playFabId, NewlyCreated = created });
-            }
+            Answer(resultCallback, new LoginResult { PlayFabId = playFabId, NewlyCreated = created });
         }
 
         static bool Link(string key, bool? forceLink, Action<PlayFabError> errorCallback)
@@ -128,22 +165,39 @@ namespace PlayFab
 
         public static void LoginWithFacebook(LoginWithFacebookRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            Login("facebook", request.AccessToken, request.CreateAccount, resultCallback, errorCallback);
+            Login("facebook", Facebook.Unity.AccessToken.UserOf(request.AccessToken), request.CreateAccount, resultCallback, errorCallback);
+        }
+
+        public static void GetPlayFabIDsFromFacebookIDs(GetPlayFabIDsFromFacebookIDsRequest request, Action<GetPlayFabIDsFromFacebookIDsResult> resultCallback, Action<PlayFabError> errorCallback)
+        {
+            var store = Load();
+            if (!LoggedIn(store, errorCallback))
+            {
+                return;
+            }
+            var data = new List<FacebookPlayFabIdPair>();
+            foreach (string id in request.FacebookIDs ?? new List<string>())
+            {
+                string playFabId;
+                store.Links.TryGetValue("facebook:" + id, out playFabId);
+                data.Add(new FacebookPlayFabIdPair { FacebookId = id, PlayFabId = playFabId });
+            }
+            Answer(resultCallback, new GetPlayFabIDsFromFacebookIDsResult { Data = data });
         }
 
         public static void LinkAndroidDeviceID(LinkAndroidDeviceIDRequest request, Action<LinkAndroidDeviceIDResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            if (Link("android:" + request.AndroidDeviceId, request.ForceLink, errorCallback) && resultCallback != null)
+            if (Link("android:" + request.AndroidDeviceId, request.ForceLink, errorCallback))
             {
-                resultCallback(new LinkAndroidDeviceIDResult());
+                Answer(resultCallback, new LinkAndroidDeviceIDResult());
             }
         }
 
         public static void LinkIOSDeviceID(LinkIOSDeviceIDRequest request, Action<LinkIOSDeviceIDResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            if (Link("ios:" + request.DeviceId, request.ForceLink, errorCallback) && resultCallback != null)
+            if (Link("ios:" + request.DeviceId, request.ForceLink, errorCallback))
             {
-                resultCallback(new LinkIOSDeviceIDResult());
+                Answer(resultCallback, new LinkIOSDeviceIDResult());
             }
         }
 
@@ -161,10 +215,7 @@ namespace PlayFab
             }
             store.Accounts[s_PlayFabId].DisplayName = request.DisplayName;
             Save(store);
-            if (resultCallback != null)
-            {
-                resultCallback(new UpdateUserTitleDisplayNameResult { DisplayName = request.DisplayName });
-            }
+            Answer(resultCallback, new UpdateUserTitleDisplayNameResult { DisplayName = request.DisplayName });
         }
 
         public static void UpdateUserData(UpdateUserDataRequest request, Action<UpdateUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
@@ -191,10 +242,7 @@ namespace PlayFab
                 data.Remove(key);
             }
             Save(store);
-            if (resultCallback != null)
-            {
-                resultCallback(new UpdateUserDataResult());
-            }
+            Answer(resultCallback, new UpdateUserDataResult());
         }
 
         public static void GetUserData(GetUserDataRequest request, Action<GetUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
@@ -211,10 +259,7 @@ namespace PlayFab
                 return;
             }
             var data = account.Data.Where(p => request.Keys == null || request.Keys.Contains(p.Key)).ToDictionary(p => p.Key, p => new UserDataRecord { Value = p.Value });
-            if (resultCallback != null)
-            {
-                resultCallback(new GetUserDataResult { Data = data });
-            }
+            Answer(resultCallback, new GetUserDataResult { Data = data });
         }
     }
 }

@@ -1,6 +1,7 @@
-// Stand-in for the UTNotifications plug-in (UTNotifications.Manager): local notifications are kept in a list instead of being posted to the device.
+// Stand-in for the UTNotifications plug-in (UTNotifications.Manager): local notifications are kept in a list instead of being posted to the device; the on/off switch is kept in PlayerPrefs.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace UTNotifications
 {
@@ -22,7 +23,7 @@ namespace UTNotifications
         public static Manager Instance { get { return s_Instance ?? (s_Instance = new Manager()); } }
 
         public readonly List<ScheduledNotification> ScheduledNotifications = new List<ScheduledNotification>();
-        bool m_Enabled = true;
+        const string c_EnabledKey = "UTNotifications Enabled";
 
         public bool Initialize(bool willHandleReceivedNotifications, int startId = 0, bool incrementalId = false)
         {
@@ -36,7 +37,7 @@ namespace UTNotifications
 
         public void ScheduleNotification(DateTime triggerDateTime, string title, string text, int id, IDictionary<string, string> userData = null, string notificationProfile = null, int badgeNumber = -1)
         {
-            if (!m_Enabled)
+            if (!NotificationsEnabled())
             {
                 return;
             }
@@ -51,7 +52,7 @@ namespace UTNotifications
 
         public void SetNotificationsEnabled(bool enabled)
         {
-            m_Enabled = enabled;
+            PlayerPrefs.SetInt(c_EnabledKey, enabled ? 1 : 0);
             if (!enabled)
             {
                 ScheduledNotifications.Clear();
@@ -60,7 +61,7 @@ namespace UTNotifications
 
         public bool NotificationsEnabled()
         {
-            return m_Enabled;
+            return PlayerPrefs.GetInt(c_EnabledKey, 1) == 1;
         }
     }
 }

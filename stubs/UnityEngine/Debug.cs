@@ -1,4 +1,4 @@
-// Stand-in for Unity's Debug, Application, SystemInfo, Screen, RuntimePlatform and PlayerPrefs (headless engine): logs, settings file and device facts.
+// Stand-in for Unity's Debug, Application, SystemInfo, Screen, RuntimePlatform and PlayerPrefs (headless engine): logs, settings file, opened URLs and device facts.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -80,8 +80,11 @@ namespace UnityEngine
             }
         }
 
+        public static readonly List<string> OpenedURLs = new List<string>();
+
         public static void OpenURL(string url)
         {
+            OpenedURLs.Add(url);
             Debug.Log("OpenURL: " + url);
         }
 

@@ -166,6 +166,7 @@ namespace UnityEngine
             Resources.Reset();
             PlayerPrefs.Reset();
             AudioSource.Played.Clear();
+            Application.OpenedURLs.Clear();
             lock (Debug.Errors)
             {
                 Debug.Errors.Clear();

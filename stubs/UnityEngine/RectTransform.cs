@@ -60,6 +60,11 @@ namespace UnityEngine
     {
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
         {
+            // A rect scaled to nothing covers no point of the screen.
+            if (rect.lossyScale.x == 0f || rect.lossyScale.y == 0f)
+            {
+                return false;
+            }
             Vector3 world = cam != null ? cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, 0f)) : new Vector3(screenPoint.x, screenPoint.y, 0f);
             Vector3 local = rect.InverseTransformPoint(world);
             return rect.rect.Contains(new Vector2(local.x, local.y));
