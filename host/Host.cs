@@ -172,6 +172,7 @@ namespace GameHost
             s.Append(Options());
             s.Append(EquippedCharm());
             s.Append(Map());
+            s.Append(CatSelector());
             s.Append(ChallengeMap());
             s.Append(Board());
             s.AppendLine("texts:");
@@ -236,6 +237,22 @@ namespace GameHost
                 + string.Join(" ", near.Select(l => l.Number + (l.IsLocked ? "(locked)" : "(open" + (l.StarCount > 0 ? "," + l.StarCount + "*" : "") + ")")
                     + (l.Index == map.CharacterLevelIndex ? "<cat" : "")))
                 + string.Concat(loaded.Values.Cast<MapLevel>().Where(l => l.IsMemoryMode).Select(l => "; memory level " + l.Number)) + "\n";
+        }
+
+        // The carousel's skins left to right (P: premium, *: the selected one, the one in the middle in brackets).
+        static string CatSelector()
+        {
+            CatSelectorMenu menu = MenuManager.Instance?.GetMenu<CatSelectorMenu>();
+            if (menu == null || !menu.isActiveAndEnabled)
+            {
+                return "";
+            }
+            return "cat selector: " + string.Join(" ", menu.m_PreviewCatWrappers.Where(c => c.gameObject.activeSelf).OrderBy(c => c.transform.position.x).Select(c =>
+            {
+                string t = (c.SkinType == SkinType.Premium ? "P" : "") + c.SkinIndex + (c.GetCatIndex() == menu.m_SelectedCatIndex ? "*" : "")
+                    + (c.SkinType == SkinType.Normal && !GameData.IsWorldUnlocked(c.SkinIndex) ? "(locked)" : "");
+                return Math.Abs(c.transform.position.x) < 0.2f ? "[" + t + "]" : t;
+            })) + (menu.IsPetting ? "; petting" : "") + "\n";
         }
 
         static string ChallengeMap()

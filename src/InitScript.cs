@@ -77,7 +77,7 @@ public class InitScript : MonoBehaviour
     public void SetLifeTimer(bool _NeedSync)
     {
         // The exit date is stored with the timer, so a restart counts the time away from this moment.
-        DateOfExit = DateTime.Now.ToString();
+        DateOfExit = DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture);
         GameData.SetLifeTimer(RestLifeTimer, Lifes, DateOfExit, _NeedSync);
     }
 

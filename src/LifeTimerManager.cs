@@ -32,10 +32,10 @@ public class LifeTimerManager : MonoBehaviour
         // An unset exit date is treated as now, so no time has passed.
         if (InitScript.DateOfExit == string.Empty || InitScript.DateOfExit == default(System.DateTime).ToString())
         {
-            InitScript.DateOfExit = System.DateTime.Now.ToString();
+            InitScript.DateOfExit = System.DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        System.DateTime storedDate = System.DateTime.Parse(InitScript.DateOfExit);
+        System.DateTime storedDate = System.DateTime.Parse(InitScript.DateOfExit, System.Globalization.CultureInfo.InvariantCulture);
 
         double secondsPassed = System.DateTime.Now.Subtract(storedDate).TotalSeconds;
 
@@ -81,7 +81,7 @@ public class LifeTimerManager : MonoBehaviour
         {
             // The exit time is saved on pause. On resume, startTimer is cleared so Update
             // recomputes from the saved time.
-            InitScript.DateOfExit = System.DateTime.Now.ToString();
+            InitScript.DateOfExit = System.DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
         else
         {

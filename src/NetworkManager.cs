@@ -209,6 +209,9 @@ public class NetworkManager : MonoBehaviour
             {
                 if (--pending > 0)
                     return;
+                list.Sort((a, b) => b.score.CompareTo(a.score));
+                for (int i = 0; i < list.Count; ++i)
+                    list[i].position = i;
                 leadboardList = list;
                 if (OnLevelLeadboardLoaded != null)
                     OnLevelLeadboardLoaded();

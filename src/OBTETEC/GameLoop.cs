@@ -248,7 +248,7 @@ namespace OBTETEC
             OnEnterGame += LevelManager.Instance.progressBar.Reset;
             OnEnterGame += LevelManager.Instance.progressBarNoBonus.Reset;
             OnEnterGame += ElasticOnLevelStart;
-            OnEnterGame += () => { InitScript.DateOfExit = DateTime.Now.ToString(); };
+            OnEnterGame += () => { InitScript.DateOfExit = DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture); };
 
             var challengeManager = UnityEngine.Object.FindObjectOfType<ChallengeManager>();
             if (challengeManager != null)

@@ -60,7 +60,7 @@ namespace OBTETEC
             if (!enable)
             {
                 // Hiding the map records the exit time as a local date string.
-                InitScript.DateOfExit = DateTime.Now.ToString();
+                InitScript.DateOfExit = DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                 var graphicRaycasterGlobal = GameObject.Find("CanvasGlobal").GetComponent<GraphicRaycaster>();
                 // Disabling then re-enabling the global raycaster forces it to reset, without
