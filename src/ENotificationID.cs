@@ -1,4 +1,4 @@
 public enum ENotificationID
 {
-    CatTreeAvailable1 = 6, CatTreeAvailable2 = 7, WelcomePackageImminentExpiry = 8
+    OneLife = 1, FullLife = 2, CatTreeAvailable1 = 6, CatTreeAvailable2 = 7, WelcomePackageImminentExpiry = 8
 }

@@ -53,7 +53,20 @@ public class InitScript : MonoBehaviour
     void OnApplicationPause(bool _Paused)
     {
         if (_Paused)
+        {
             SetLifeTimer(true);
+            if (Lifes < CapOfLife)
+            {
+                int period = TotalTimeForRestLifeHours * 3600 + TotalTimeForRestLifeMin * 60 + TotalTimeForRestLifeSec;
+                NotificationManager.GetOneLife((int)RestLifeTimer);
+                NotificationManager.IsFullLife((int)RestLifeTimer + (CapOfLife - Lifes - 1) * period);
+            }
+        }
+        else
+        {
+            NotificationManager.CancelNotification(ENotificationID.OneLife);
+            NotificationManager.CancelNotification(ENotificationID.FullLife);
+        }
     }
 
     void Load()

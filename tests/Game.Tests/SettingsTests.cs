@@ -134,6 +134,12 @@ namespace Game.Tests
             Assert.InRange(in5Hours.TriggerTime, DateTime.Now.AddHours(5).AddMinutes(-1), DateTime.Now.AddHours(5));
             Assert.InRange(in24Hours.TriggerTime, DateTime.Now.AddHours(24).AddMinutes(-1), DateTime.Now.AddHours(24));
             Assert.Equal(string.Format(ScriptLocalization.NotifComeBackShort, ""), in5Hours.Text);
+            InitScript.Instance.SpendLife(2);
+            Engine.ApplicationPause(true);
+            Assert.InRange(Scheduled.Single(n => n.Id == 1).TriggerTime, DateTime.Now.AddMinutes(14), DateTime.Now.AddMinutes(15));
+            Assert.InRange(Scheduled.Single(n => n.Id == 2).TriggerTime, DateTime.Now.AddMinutes(29), DateTime.Now.AddMinutes(30));
+            Engine.ApplicationPause(false);
+            Assert.DoesNotContain(Scheduled, n => n.Id == 1 || n.Id == 2);
 
             OpenSettings();
             Host.Click("NotifToggle");
