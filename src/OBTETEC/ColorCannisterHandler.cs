@@ -33,8 +33,8 @@ namespace OBTETEC
 						{
 							var canister = _Target as ColorCannister;
 							// A canister may need several hits; TryRemove reporting false leaves
-							// it on the board with no final action.
-							_OutFinalActions.Add(_Target, canister.TryRemove() ? EFinalAction.Collect : EFinalAction.Nothing);
+							// it on the board, one charge less.
+							_OutFinalActions.Add(_Target, canister.TryRemove() ? EFinalAction.Collect : EFinalAction.RemoveCharge);
 						}
 						return true;
 					}
@@ -54,7 +54,7 @@ namespace OBTETEC
 					else
 					{
 						var canister = _Target as ColorCannister;
-						_OutFinalActions.Add(_Target, canister.TryRemove() ? EFinalAction.Collect : EFinalAction.Nothing);
+						_OutFinalActions.Add(_Target, canister.TryRemove() ? EFinalAction.Collect : EFinalAction.RemoveCharge);
 					}
 					return true;
 

@@ -162,6 +162,15 @@ namespace Game.Tests
             ColourMatch(Piece<ColorBowl>(b => b.PieceCount == 1 && Beside(b) != null));
             Open(29);
             ColourMatch(Piece<ColorCannister>(b => b.PieceCount == 1 && Beside(b) != null));
+            ColorCannister can = Piece<ColorCannister>(b => b.PieceCount == 2 && Beside(b) != null);
+            string goal = can.AsSecondaryGoal().ToString();
+            Func<Block, bool> same = b => b.AsSecondaryGoal().ToString() == goal;
+            int rest = Goal(goal) - Blocks.Count(same);
+            Tap(Beside(can));
+            Assert.True(can != null && can.PieceCount == 1 && Goal(goal) - Blocks.Count(same) == rest);
+            // That match left a dynamite beside it: its blast is the second hit.
+            TapAndCount(Piece<Block>(b => b.BlockType == BlockType.Dynamite), goal, same);
+            Assert.True(can == null);
             Open(33);
             ColorAirBalloon balloon = Piece<ColorAirBalloon>(b => Beside(b) != null);
             int row = balloon.Space.Row;
