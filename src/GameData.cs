@@ -664,7 +664,7 @@ public static class GameData
             case RewardedAdsType.GetCoins:
                 _PrefKey = c_CoinAdsTimer;
                 break;
-            case RewardedAdsType.GetLifes:
+            case RewardedAdsType.GetLife:
                 _PrefKey = c_ExtraLivesAdsTimer;
                 break;
             // Ad types without a dedicated key are ignored, and nothing is synced.
@@ -688,7 +688,7 @@ public static class GameData
             case RewardedAdsType.GetCoins:
                 _PrefKey = c_CoinAdsTimer;
                 break;
-            case RewardedAdsType.GetLifes:
+            case RewardedAdsType.GetLife:
                 _PrefKey = c_ExtraLivesAdsTimer;
                 break;
             default:
@@ -707,7 +707,7 @@ public static class GameData
             case RewardedAdsType.GetCoins:
                 _PrefKey = c_WatchedCoinAdsCount;
                 break;
-            case RewardedAdsType.GetLifes:
+            case RewardedAdsType.GetLife:
                 _PrefKey = c_WatchedLiveAdsCount;
                 break;
             default:
@@ -730,7 +730,7 @@ public static class GameData
             case RewardedAdsType.GetCoins:
                 _PrefKey = c_WatchedCoinAdsCount;
                 break;
-            case RewardedAdsType.GetLifes:
+            case RewardedAdsType.GetLife:
                 _PrefKey = c_WatchedLiveAdsCount;
                 break;
             default:

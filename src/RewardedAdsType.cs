@@ -1,4 +1,5 @@
 public enum RewardedAdsType
 {
-    GetCoins, GetLifes, RetryCTC, GetRandomBooster, GetRandomPowerUp, GetMemoryModeCoins
+    GetCoins, GetLifes, RetryCTC, GetRandomBooster, GetRandomPowerUp, GetMemoryModeCoins,
+    GetLife = GetLifes
 }

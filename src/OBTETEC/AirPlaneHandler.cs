@@ -46,7 +46,7 @@ namespace OBTETEC
                     }
 
                     // A match only counts when its colour matches the plane; this relies on the
-                    // plane goals being ordered from AirPlaneBlue in the same order as the match
+                    // plane goals being ordered from AirPlane_Yellow in the same order as the match
                     // colours.
                     if (_Target.AsSecondaryGoal() == (CollectGoal)(CollectGoal.AirPlane_Yellow + (int)_Context.MatchColor))
                     {

@@ -17,7 +17,6 @@ namespace UnityEngine.Advertisements
         public static ShowResult? NextResult;
 
         public static bool isInitialized { get; private set; }
-        public static bool isSupported { get { return true; } }
 
         public static void Initialize(string gameId, bool testMode = false)
         {

@@ -144,16 +144,6 @@ namespace UnityEngine
             get { return m_States.Find(s => s.name == name); }
         }
 
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            AnimationState state = this[newName];
-            if (state == null)
-            {
-                m_States.Add(state = new AnimationState { name = newName });
-            }
-            state.clip = clip;
-        }
-
         public AnimationClip GetClip(string name)
         {
             AnimationState state = this[name];
@@ -309,12 +299,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) { m_Params[name] = value; }
         public void SetFloat(string name, float value) { m_Params[name] = value; }
         public void SetTrigger(string name) { m_Params[name] = true; }
-
-        public bool GetBool(string name)
-        {
-            object v;
-            return m_Params.TryGetValue(name, out v) && v is bool && (bool)v;
-        }
 
         public float GetFloat(string name)
         {

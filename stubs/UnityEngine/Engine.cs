@@ -813,12 +813,9 @@ namespace UnityEngine
 
         public static float time { get { return (float)s_Time; } }
         public static float deltaTime { get; private set; } = Engine.FixedDeltaTime;
-        public static float unscaledTime { get { return (float)s_Unscaled; } }
-        public static float unscaledDeltaTime { get; private set; } = Engine.FixedDeltaTime;
         public static float realtimeSinceStartup { get { return (float)s_Unscaled; } }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
 
         internal static void Advance()
         {

@@ -163,14 +163,6 @@ namespace UnityEngine
             SetSiblingIndex(int.MaxValue);
         }
 
-        public void DetachChildren()
-        {
-            foreach (Transform c in m_Children.ToArray())
-            {
-                c.SetParent(null);
-            }
-        }
-
         public IEnumerator GetEnumerator()
         {
             for (int i = 0; i < m_Children.Count; i++)

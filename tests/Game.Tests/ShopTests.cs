@@ -16,7 +16,7 @@ namespace Game.Tests
 {
     public class ShopTests : GameTestBase
     {
-        const string Pack = "com.miverel.kittyjourney.";
+        static readonly string Pack = UnityInAppsIntegration.GagaPackageInAppID.Substring(0, UnityInAppsIntegration.GagaPackageInAppID.LastIndexOf('.') + 1);
 
         public override void Dispose()
         {
