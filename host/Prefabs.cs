@@ -42,6 +42,8 @@ namespace GameHost
                     });
                 case "Star":
                     return Make(name, typeof(Image), p => Child(p, "Trail", typeof(TrailRenderer)).SetActive(false));
+                case "JourneyFriend":
+                    return Make(name, typeof(Image), p => Child(p, "picture", typeof(Image)));
                 case "JourneyWorld":
                     return Make(name, typeof(JourneyWorld), p => Child(p, "worldImage", typeof(Image), typeof(Button)));
                 case "PreviewCat":

@@ -18,6 +18,7 @@ namespace Game.Tests
             Directory.CreateDirectory(DataPath);
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
             Engine.Reset();
+            FacebookManager.Friends.Clear();
             UnityEngine.Random.InitState(seed);
         }
 
