@@ -105,7 +105,7 @@ namespace Game.Tests
             Assert.Equal(1, Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<StarInventory>().GetCurrentStarsUnclamped());
             Assert.Equal(new[] { "1 Stars", "3 Stars", "5 Stars", "7 Stars", "9 Stars", "11 Stars", "1 Chest" },
                 menu.GetComponentsInChildren<DailyRewardCell>().Select(c => c.transform.Find("_starCount").GetComponent<Text>().text));
-            Host.Touch(new Vector3(540f, 960f, 0f));
+            Host.Touch(Camera.main.WorldToScreenPoint(menu.transform.Find("Close").position));
             Engine.RunSeconds(2);
             Assert.False(Menus.IsOpen<DailyRewardMenu>());
 
