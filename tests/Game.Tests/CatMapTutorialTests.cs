@@ -11,31 +11,9 @@ namespace Game.Tests
     // The cat selector, a level's tutorial and the world map (scrolling, the journey, the chests) as a player meets them.
     public class CatMapTutorialTests : GameTestBase
     {
-        static MenuManager Menus => MenuManager.Instance;
         static CatSelectorMenu Selector => Menus.GetMenu<CatSelectorMenu>();
         static SelectableCat Middle => Selector.m_PreviewCatWrappers.OrderBy(c => Mathf.Abs(c.transform.position.x)).First();
         static int Boosts => Enum.GetValues(typeof(BoostType)).Cast<BoostType>().Sum(GameData.GetBoosterCount);
-
-        // A player who has won the levels before this one, with the day's reward taken; the map's offers closed.
-        static void Start(int level, int lives = 5)
-        {
-            PlayerPrefs.SetInt("Lauched", 1);
-            PlayerPrefs.SetInt("LifeCount", lives);
-            PlayerPrefs.SetInt(GameData.c_LastUnlockedLevel, level);
-            for (int i = 1; i < level; i++)
-            {
-                GameData.SetStars(i, 3);
-            }
-            PlayerPrefs.SetString("DailyReward.FirstCollectDate", DateTime.UtcNow.Ticks.ToString());
-            PlayerPrefs.SetInt("DailyReward.LastCollectId", 0);
-            PlayerPrefs.Save();
-            Host.Start();
-            for (int i = 0; i < 5 && Menus.IsMenuOpen(); i++)
-            {
-                Host.Run("click Close");
-                Engine.RunSeconds(2);
-            }
-        }
 
         static void Until(Func<bool> done)
         {
@@ -107,7 +85,7 @@ namespace Game.Tests
         [Fact]
         public void ASkinTappedInTheSelectorIsSavedAndWornByTheMapAndLevelCats()
         {
-            Start(11);
+            StartPast(11);
             CatSelectorTuto tuto = UnityEngine.Object.FindObjectOfType<CatSelectorTuto>();
             Host.Run("click CatSelectorButton/Button");
             Engine.RunSeconds(3);
@@ -146,7 +124,7 @@ namespace Game.Tests
         [Fact]
         public void TheLevelTutorialTakesOnlyItsStepsTapAndGrantsTheDustersItLentOnceWon()
         {
-            Start(11);
+            StartPast(11);
             Play(11);
             LevelManager level = LevelManager.Instance;
             TutorialUIManager ui = MonoBehaviourSingleton<TutorialUIManager>.Instance;
@@ -226,7 +204,7 @@ namespace Game.Tests
         [Fact]
         public void TheJourneyListsTheWorldsWithTheirStarsAndATapJumpsTheMapThereAndTheTargetButtonBack()
         {
-            Start(11);
+            StartPast(11);
             Host.Run("click JourneyButton");
             Engine.RunSeconds(3);
             JourneyWorld[] worlds = UnityEngine.Object.FindObjectsOfType<JourneyWorld>();
@@ -253,7 +231,7 @@ namespace Game.Tests
             // A fresh launch: no chest listed yet.
             ChestItem.ChestList.Clear();
             ChestItem.ChestsLevels.Clear();
-            Start(5, 2);
+            StartPast(5, 2);
             Assert.Contains(6, ChestItem.ChestsLevels);
             Play(5);
             Win();

@@ -19,30 +19,7 @@ namespace Game.Tests
         static DiContainer Container => UnityEngine.Object.FindObjectOfType<SceneContext>().Container;
         static CharmManager Charms => Container.Resolve<CharmManager>();
         static Charm Find(string name) => Container.Resolve<List<Charm>>().Single(c => c.GetName() == name);
-        static MenuManager Menus => MenuManager.Instance;
         static CharmView Meter => UnityEngine.Object.FindObjectsOfType<CharmView>(true)[0];
-
-        // A player who has won the levels before this one, with the day's reward taken; the map's offers closed.
-        void Start(int level, int coins = 100)
-        {
-            PlayerPrefs.SetInt("Lauched", 1);
-            PlayerPrefs.SetInt("LifeCount", 5);
-            PlayerPrefs.SetInt("Coins", coins);
-            PlayerPrefs.SetInt(GameData.c_LastUnlockedLevel, level);
-            for (int i = 1; i < level; i++)
-            {
-                GameData.SetStars(i, 3);
-            }
-            PlayerPrefs.SetString("DailyReward.FirstCollectDate", DateTime.UtcNow.Ticks.ToString());
-            PlayerPrefs.SetInt("DailyReward.LastCollectId", 0);
-            PlayerPrefs.Save();
-            Host.Start();
-            for (int i = 0; i < 5 && Menus.IsMenuOpen(); i++)
-            {
-                Host.Run("click Close");
-                Engine.RunSeconds(2);
-            }
-        }
 
         static void Until(Func<bool> done, float seconds = 60f)
         {
@@ -90,7 +67,7 @@ namespace Game.Tests
         [Fact]
         public void WinningTheFirstGoldLevelUnlocksEquipsAndShowsItsCharmThenTheBadgeOpensTheCollection()
         {
-            Start(4);
+            StartPast(4);
             Assert.Null(Charms.Equipped);
             Play(4);
             Assert.False(Meter.gameObject.activeSelf);
@@ -132,7 +109,7 @@ namespace Game.Tests
         [Fact]
         public void AGoldLevelWithoutACharmFlipsThreeDuplicateCardsAndGrantsThem()
         {
-            Start(24);
+            StartPast(24);
             Charm[] owned = { Find("AutoLaser"), Find("BonusMove") };
             int dupes = owned.Sum(c => c.DuplicateCount);
             Play(24);
@@ -159,7 +136,7 @@ namespace Game.Tests
         [Fact]
         public void GoalColouredBlocksFillTheMeterAndEachCharmFiresItsEffectWhenItIsFull()
         {
-            Start(14);
+            StartPast(14);
             Play(14);
             Charm equipped = Charms.Equipped;
             BlockType colour = (BlockType)Field(Charms, "_goalType");
@@ -195,7 +172,7 @@ namespace Game.Tests
         public void TheCollectionShowsNewCharmsOnceEquipsTheCharmItsCarouselStopsOnAndUpgradesForCoins()
         {
             GameData.SetHasDoneCollectionCharmsFTUE();
-            Start(14);
+            StartPast(14);
             Charm laser = Find("AutoLaser"), bonus = Find("BonusMove");
             Assert.Equal(5, bonus.DuplicateCount);
             Host.Run("click HudCharm");
@@ -234,7 +211,7 @@ namespace Game.Tests
         [Fact]
         public void TheCharmStateIsSavedReadBackAndMirroredToTheServer()
         {
-            Start(14);
+            StartPast(14);
             Assert.True(NetworkManager.Instance.IsLoggedIn);
             Charms.EquipCharm(Find("BonusMove"));
             Find("BonusMove").AddDuplicatesAndSave(4);

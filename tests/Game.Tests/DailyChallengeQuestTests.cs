@@ -15,7 +15,6 @@ namespace Game.Tests
     // The daily reward, the weekly challenge and the memory quest, from saved profiles.
     public class DailyChallengeQuestTests : GameTestBase
     {
-        static MenuManager Menus => MenuManager.Instance;
         static ChallengeManager Challenges => Object.FindObjectOfType<ChallengeManager>();
 
         int m_Players;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using GameHost;
 using UnityEngine;
 using Xunit;
 
@@ -20,6 +21,30 @@ namespace Game.Tests
             Engine.Reset();
             FacebookManager.Friends.Clear();
             UnityEngine.Random.InitState(seed);
+        }
+
+        protected static MenuManager Menus => MenuManager.Instance;
+
+        // A player who has won the levels before this one, with the day's reward taken; the map's offers closed.
+        protected static void StartPast(int level, int lives = 5)
+        {
+            PlayerPrefs.SetInt("Lauched", 1);
+            PlayerPrefs.SetInt("LifeCount", lives);
+            PlayerPrefs.SetInt("Coins", 100);
+            PlayerPrefs.SetInt(GameData.c_LastUnlockedLevel, level);
+            for (int i = 1; i < level; i++)
+            {
+                GameData.SetStars(i, 3);
+            }
+            PlayerPrefs.SetString("DailyReward.FirstCollectDate", DateTime.UtcNow.Ticks.ToString());
+            PlayerPrefs.SetInt("DailyReward.LastCollectId", 0);
+            PlayerPrefs.Save();
+            Host.Start();
+            for (int i = 0; i < 5 && Menus.IsMenuOpen(); i++)
+            {
+                Host.Run("click Close");
+                Engine.RunSeconds(2);
+            }
         }
 
         public virtual void Dispose()

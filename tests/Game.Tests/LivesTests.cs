@@ -14,7 +14,6 @@ namespace Game.Tests
     // refill with coins and its rewarded ad, the shop's coin ad, and infinite lives.
     public class LivesTests : GameTestBase
     {
-        static MenuManager Menus => MenuManager.Instance;
 
         static string Timer => GameObject.Find("LifeTimer").GetComponent<Text>().text;
 

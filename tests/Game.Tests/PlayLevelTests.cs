@@ -15,7 +15,6 @@ namespace Game.Tests
         static readonly BlockType[] s_Colors = { BlockType.Yellow, BlockType.Red, BlockType.Blue, BlockType.Green };
 
         static LevelManager Level => LevelManager.Instance;
-        static MenuManager Menus => MenuManager.Instance;
 
         // From the start: level 1's paw on the map opens MenuPlay.
         static MenuPlay OpenLevel1()

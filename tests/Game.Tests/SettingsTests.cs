@@ -19,7 +19,6 @@ namespace Game.Tests
     // The settings menu's toggles and language, the local notifications, promo codes and a won level's analytics, from the start.
     public class SettingsTests : GameTestBase
     {
-        static MenuManager Menus => MenuManager.Instance;
         static List<ScheduledNotification> Scheduled => Manager.Instance.ScheduledNotifications;
 
         public override void Dispose()

@@ -18,7 +18,6 @@ namespace Game.Tests
         const string Alex = "100000000000001", Sam = "100000000000002";
         const string SamAccount = "{\"id\":\"100000000000002\",\"name\":\"Sam Rivers\",\"first_name\":\"Sam\",\"friends\":[{\"id\":\"100000000000001\",\"name\":\"Alex Sample\"}]}";
 
-        static MenuManager Menus => MenuManager.Instance;
 
         public SocialTests()
         {
