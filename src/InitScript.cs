@@ -57,9 +57,8 @@ public class InitScript : MonoBehaviour
             SetLifeTimer(true);
             if (Lifes < CapOfLife)
             {
-                int period = TotalTimeForRestLifeHours * 3600 + TotalTimeForRestLifeMin * 60 + TotalTimeForRestLifeSec;
                 NotificationManager.GetOneLife((int)RestLifeTimer);
-                NotificationManager.IsFullLife((int)RestLifeTimer + (CapOfLife - Lifes - 1) * period);
+                NotificationManager.IsFullLife((int)RestLifeTimer + (CapOfLife - Lifes - 1) * LifePeriod);
             }
         }
         else
@@ -87,6 +86,8 @@ public class InitScript : MonoBehaviour
     }
 
     // LIVES ------------------------------------
+    int LifePeriod { get { return TotalTimeForRestLifeHours * 3600 + TotalTimeForRestLifeMin * 60 + TotalTimeForRestLifeSec; } }
+
     public void SetLifeTimer(bool _NeedSync)
     {
         // The exit date is stored with the timer, so a restart counts the time away from this moment.
@@ -104,7 +105,7 @@ public class InitScript : MonoBehaviour
     {
         // Leaving a full count starts a whole regeneration period.
         if (Lifes >= CapOfLife)
-            RestLifeTimer = TotalTimeForRestLifeHours * 3600 + TotalTimeForRestLifeMin * 60 + TotalTimeForRestLifeSec;
+            RestLifeTimer = LifePeriod;
         Lifes = Mathf.Max(0, Lifes - _Count);
         GameData.SetTotalLivesLost(GameData.GetTotalLivesLost() + _Count);
         SetLifeTimer(true);
