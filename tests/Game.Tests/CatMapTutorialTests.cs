@@ -15,15 +15,6 @@ namespace Game.Tests
         static SelectableCat Middle => Selector.m_PreviewCatWrappers.OrderBy(c => Mathf.Abs(c.transform.position.x)).First();
         static int Boosts => Enum.GetValues(typeof(BoostType)).Cast<BoostType>().Sum(GameData.GetBoosterCount);
 
-        static void Until(Func<bool> done)
-        {
-            for (int i = 0; i < 120 && !done(); i++)
-            {
-                Engine.RunSeconds(0.5f);
-            }
-            Assert.True(done(), Host.Show());
-        }
-
         // The level's MenuPlay from the map, then Play; the charm's first-time tips closed as they come.
         static void Play(int level)
         {

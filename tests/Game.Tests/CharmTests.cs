@@ -21,15 +21,6 @@ namespace Game.Tests
         static Charm Find(string name) => Container.Resolve<List<Charm>>().Single(c => c.GetName() == name);
         static CharmView Meter => UnityEngine.Object.FindObjectsOfType<CharmView>(true)[0];
 
-        static void Until(Func<bool> done, float seconds = 60f)
-        {
-            for (float t = 0f; t < seconds && !done(); t += 0.5f)
-            {
-                Engine.RunSeconds(0.5f);
-            }
-            Assert.True(done(), Host.Show());
-        }
-
         // MenuPlay of the level from the map, then Play; the charm's first-time tips (on MenuPlay, on the meter) closed.
         static void Play(int level)
         {

@@ -47,6 +47,16 @@ namespace Game.Tests
             }
         }
 
+        // Runs the game in half seconds until done() holds, failing with what the screen shows if it never does.
+        protected static void Until(Func<bool> done, float seconds = 60f)
+        {
+            for (float t = 0f; t < seconds && !done(); t += 0.5f)
+            {
+                Engine.RunSeconds(0.5f);
+            }
+            Assert.True(done(), Host.Show());
+        }
+
         public virtual void Dispose()
         {
             Engine.Reset();
