@@ -81,7 +81,7 @@ public class BoostIcon : MonoBehaviour
         }
         else if (GameData.GetBoosterCount(Type) <= 0)
         {
-            MonoBehaviourSingleton<MenuManager>.Instance.QueueMenu<BoostShop>().SetBoost(Type);
+            MonoBehaviourSingleton<MenuManager>.Instance.StackMenu<BoostShop>().SetBoost(Type);
         }
         else if (IsPreBoost)
         {

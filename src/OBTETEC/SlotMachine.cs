@@ -3,7 +3,7 @@ using System;
 namespace OBTETEC
 {
     /// <summary>
-    /// Stays on the board; every hit spins it and counts once toward its goal.
+    /// Stays on the board; every hit spins it, counts once toward its goal and runs its queued collect events.
     /// </summary>
     public class SlotMachine : Block
     {
@@ -16,6 +16,7 @@ namespace OBTETEC
         {
             MonoBehaviourSingleton<SFXManagerSingletonAdapter>.Instance.SFXManager.Play(SFX.wheelTick);
             MonoBehaviourSingleton<FXDatabase>.Instance.Shake(this);
+            OnCollected();
         }
 
         protected override BlockHandler GetHandler()

@@ -77,9 +77,19 @@ namespace Game.Tests
         public void AnUnownedBoosterOpensTheBoostShopWhichSellsItForCoinsAndSendsToTheCoinShopWhenTooFew()
         {
             OpenLevel(8, 11);
+            InitScript.Instance.AddCoins(ItemSource.none, 100);
+            BoostShop shop = MenuManager.Instance.GetMenu<BoostShop>();
+
+            // From MenuPlay: the shop opens on top of it, and buying returns to it with nothing queued.
+            Host.Click("MenuPlay/Image/Anchor/Boosts/Boost1");
+            Engine.Run(10);
+            Assert.True(shop.isActiveAndEnabled);
+            Host.Click("BuyButton");
+            Engine.Run(30);
+            Assert.Equal(3, GameData.GetBoosterCount(BoostType.Mouse));
+            Assert.Contains("menus open: MenuPlay  queued: none", Host.Show());
             Play();
             Assert.Equal(100, InitScript.Coins);
-            BoostShop shop = MenuManager.Instance.GetMenu<BoostShop>();
             Host.Click("Boost_Paw");
             Engine.Run(10);
             Assert.False(shop.isActiveAndEnabled);

@@ -153,6 +153,8 @@ namespace Game.Tests
             Assert.True(slot != null);
             Assert.Equal(spins - 1, Goal(goal));
             Assert.Equal(all - 1, Goal("ColorSlotMachine"));
+            Assert.Contains("m_FrameObjectives/" + goal + "/m_Count: " + (spins - 1), Host.Show());
+            Assert.Contains("m_FrameObjectives/ColorSlotMachine/m_Count: " + (all - 1), Host.Show());
         }
 
         [Fact]
