@@ -41,7 +41,7 @@ public class FacebookManager : MonoBehaviour
 	private bool m_Initializing = false;
 	private bool m_ConnectionError = false;
 	private bool m_ConnectionSuccess = false;
-	public string websiteURL = "http://127.0.0.1:3007/";
+	public string websiteURL = "https://www.game-site.example/";
 
 	// Data keys for app requests
 	private const string c_SendLifeData = "SendLife";

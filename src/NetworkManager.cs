@@ -28,7 +28,7 @@ public class NetworkManager : MonoBehaviour
     public static event Action OnLevelLeadboardLoaded;
     public static event Action<FriendData> OnFriendOnMapLoaded;
 
-    public static string ConnectionCheckUrl = Environment.GetEnvironmentVariable("CONNECTION_CHECK_URL") ?? "http://127.0.0.1:3010/configuration";
+    public static string ConnectionCheckUrl = Environment.GetEnvironmentVariable("CONNECTION_CHECK_URL") ?? "http://127.0.0.1:3011/";
 
     public string TitleId = "GAME";
     [HideInInspector] public bool SilentLogginDone;

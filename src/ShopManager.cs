@@ -99,7 +99,7 @@ public class ShopManager : MonoBehaviour
 
     /// <summary>
     /// The test file is used unless UseLiveConfig is set. On failure, the stored file is still
-    /// applied, so a cached config can stand in for the download.
+    /// applied if the connection check passes, so a cached config can stand in for the download.
     /// </summary>
     void RetrieveConfigurationsFromServer()
     {
@@ -119,7 +119,6 @@ public class ShopManager : MonoBehaviour
                     else
                     {
                         canShowMenu = false;
-                        ReadAndApplyStoredConfiguration();
                     }
                 }));
             }, !UseLiveConfig));

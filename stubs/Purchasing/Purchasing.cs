@@ -1,4 +1,4 @@
-// Stand-in for Unity IAP (UnityEngine.Purchasing): a billing stand-in; every purchase is answered unpaid unless a test's own call armed it.
+// Stand-in for Unity IAP (UnityEngine.Purchasing): a billing stand-in; it answers on a later frame, and every purchase is answered unpaid unless a test's own call armed it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -203,7 +203,7 @@ namespace UnityEngine.Purchasing
         {
             var store = new StoreStandIn(listener);
             store.Add(builder.m_Products);
-            listener.OnInitialized(store, store);
+            StoreStandIn.Later(() => listener.OnInitialized(store, store));
         }
     }
 
@@ -247,7 +247,7 @@ namespace UnityEngine.Purchasing
             }
         }
 
-        static void Later(Action action)
+        internal static void Later(Action action)
         {
             if (s_Dispatcher == null)
             {
@@ -308,7 +308,7 @@ namespace UnityEngine.Purchasing
         public void FetchAdditionalProducts(HashSet<ProductDefinition> additionalProducts, Action successCallback, Action<InitializationFailureReason> failCallback)
         {
             Add(additionalProducts);
-            successCallback();
+            Later(successCallback);
         }
 
         public T GetExtension<T>() where T : IStoreExtension

@@ -1,4 +1,4 @@
-// Stand-in for the game's own servers (shop config, promo codes, receipt check, lives inbox, analytics): starts them on 127.0.0.1 and hosts the shared HTTP loop.
+// Stand-in for the game's own servers (shop config, connection check, promo codes, receipt check, lives inbox, analytics): starts them on 127.0.0.1 and hosts the shared HTTP loop.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,21 +12,18 @@ namespace GameServers
     public static class Servers
     {
         internal static readonly object Lock = new object();
-        static readonly List<HttpListener> s_Listeners = new List<HttpListener>();
+        static readonly Dictionary<string, HttpListener> s_Listeners = new Dictionary<string, HttpListener>();
 
         public static void StartAll()
         {
             lock (Lock)
             {
-                if (s_Listeners.Count > 0)
-                {
-                    return;
-                }
                 if (ShopConfigServer.Json == null)
                 {
                     Reset();
                 }
-                Start(ShopConfigServer.Handle, "SHOP_CONFIG_URL", "http://127.0.0.1:3010", "CONNECTION_CHECK_URL", "http://127.0.0.1:3010/configuration");
+                Start(ShopConfigServer.Handle, "SHOP_CONFIG_URL", "http://127.0.0.1:3010");
+                Start((request, body) => (200, "ok"), "CONNECTION_CHECK_URL", "http://127.0.0.1:3011/");
                 Start(PromoCodeServer.Handle, "PROMO_CODE_URL", "http://127.0.0.1:3003/");
                 Start(ReceiptServer.Handle, "RECEIPT_CHECK_URL", "http://127.0.0.1:3004");
                 Start(LivesServer.Handle, "LIVES_SERVER_URL", "http://127.0.0.1:3005/LifeRequest/");
@@ -38,11 +35,21 @@ namespace GameServers
         {
             lock (Lock)
             {
-                foreach (HttpListener listener in s_Listeners)
+                foreach (HttpListener listener in s_Listeners.Values)
                 {
                     listener.Close();
                 }
                 s_Listeners.Clear();
+            }
+        }
+
+        // Stops the one server whose address is that setting, e.g. SHOP_CONFIG_URL.
+        public static void Stop(string setting)
+        {
+            lock (Lock)
+            {
+                s_Listeners[setting].Close();
+                s_Listeners.Remove(setting);
             }
         }
 
@@ -60,6 +67,10 @@ namespace GameServers
 
         static void Start(Func<HttpListenerRequest, string, (int, string)> handler, params string[] settings)
         {
+            if (s_Listeners.ContainsKey(settings[0]))
+            {
+                return;
+            }
             string[] urls = new string[settings.Length / 2];
             for (int i = 0; i < urls.Length; i++)
             {
@@ -79,7 +90,7 @@ namespace GameServers
                     }
                 }
             }
-            s_Listeners.Add(listener);
+            s_Listeners.Add(settings[0], listener);
             new Thread(() => Serve(listener, handler)) { IsBackground = true }.Start();
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's WWW and WWWForm: real HTTP through HttpClient, finished inside the constructor so isDone is already true.
+// Stand-in for Unity's WWW and WWWForm: real HTTP through HttpClient, made inside the constructor; as in Unity, isDone is true at the earliest on a later frame.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -37,7 +37,9 @@ namespace UnityEngine
         static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 
         public string url { get; private set; }
-        public bool isDone { get; private set; }
+        readonly int m_Frame = Time.frameCount;
+        bool m_Done;
+        public bool isDone { get { return m_Done && Time.frameCount > m_Frame; } }
         public string error { get; private set; }
         public byte[] bytes { get; private set; }
         public string text { get; private set; }
@@ -82,7 +84,7 @@ namespace UnityEngine
             }
             text = Encoding.UTF8.GetString(bytes);
             bytesDownloaded = bytes.Length;
-            isDone = true;
+            m_Done = true;
         }
 
         public Texture2D texture

@@ -53,7 +53,7 @@ namespace Game.Tests
         static void CloseLaunchMenus()
         {
             Host.Touch(new Vector3(540f, 960f, 0f));
-            for (int i = 0; i < 3 && Menus.IsMenuOpen(); i++)
+            for (int i = 0; i < 5 && Menus.IsMenuOpen(); i++)
             {
                 Host.Click(Menus.GetOnTopMenu().name + "/Close");
                 Engine.RunSeconds(2);

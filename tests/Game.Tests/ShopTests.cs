@@ -139,7 +139,7 @@ namespace Game.Tests
             Host.Start();
             if (version == null)
             {
-                Servers.StopAll();
+                Servers.Stop("SHOP_CONFIG_URL");
                 File.Delete(Path.Combine(DataPath, ShopHelper.m_localTestFileName));
                 Engine.LoadScene("game");
                 Engine.RunSeconds(3);

@@ -31,6 +31,16 @@ namespace Game.Tests
             Assert.NotSame(before, LevelManager.Instance);
             Assert.Equal(GameState.Map, GameLoop.State);
             Assert.Equal("5", Host.Counter("Lifes"));
+
+            // The shop queues itself at start only past level 13, once its config and prices have arrived.
+            foreach (int level in new[] { 13, 14 })
+            {
+                Assert.False(MenuManager.Instance.IsOpen<ShopMenu>());
+                PlayerPrefs.SetInt(GameData.c_LastUnlockedLevel, level);
+                Engine.LoadScene("game");
+                Engine.Run(61);
+            }
+            Assert.True(MenuManager.Instance.IsOpen<ShopMenu>());
         }
     }
 }
