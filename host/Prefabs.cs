@@ -62,7 +62,7 @@ namespace GameHost
                     return Make(name, new[] { typeof(Image), typeof(Button), typeof(LifeRequestView) }, p => Child(p, "FriendText", typeof(Text)).GetComponent<Text>().text = "{0} {1}");
                 case "InvitableFriend":
                     GameObject friend = Make(name, typeof(Image), typeof(FacebookFriendPrefab));
-                    friend.AddComponent<Button>().onClick.AddListener(friend.GetComponent<FacebookFriendPrefab>().OnClicked);
+                    friend.AddComponent<Button>().onClick.AddPersistentListener(friend.GetComponent<FacebookFriendPrefab>().OnClicked);
                     return friend;
                 case "TopObjective":
                     return Make(name, typeof(Image), typeof(TopObjectivePrefabController), p =>

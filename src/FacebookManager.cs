@@ -591,6 +591,10 @@ public class FacebookManager : MonoBehaviour
 				FacebookLogged();
 			}
 		}
+		if (IsGameSceneLoaded() && m_reloadFromDisconnection)
+		{
+			StartCoroutine(ShowDisconnectedWindow());
+		}
 	}
 
 	/// <summary>

@@ -61,9 +61,10 @@ namespace Game.Tests
             Do("click SettingsButton", "click FBLogin", "wait 2", "click Settings.OnCloseButtonOrOverlayClicked");
         }
 
+        // Settings' logout button; the scene is rebuilt and its logged-out notice closed.
         static void Disconnect()
         {
-            Do("click SettingsButton", "click FBLogout", "wait 2");
+            Do("click SettingsButton", "click FBLogout", "wait 2", "click MenuConnectedToFB/Close");
         }
 
         JObject Server => JObject.Parse(File.ReadAllText(Path.Combine(DataPath, "PlayFabStandIn.json")));
@@ -99,10 +100,15 @@ namespace Game.Tests
             Assert.Equal(Server["Links"]["facebook:" + Alex], Server["Links"]["android:" + SystemInfo.deviceUniqueIdentifier]);
 
             LevelManager before = LevelManager.Instance;
-            Disconnect();
+            Do("click SettingsButton", "click FBLogout", "wait 2");
             Assert.NotSame(before, LevelManager.Instance);
             Assert.False(GameData.IsFacebookLogged() || GameData.IsFacebookAutoLogin() || FB.IsLoggedIn || NetworkManager.Instance.IsFBLoggedIn);
             Assert.False(Menus.GetMenu<GlobalLeaderboard>().LeaderBoardButton.activeSelf);
+            Assert.Contains("menus open: MenuConnectedToFB  queued: none", Host.Show());
+            Assert.Contains("MenuConnectedToFB/m_loggedOut/Message: ", Host.Show());
+            Assert.DoesNotContain("m_loggedIn/Message", Host.Show());
+            Do("click MenuConnectedToFB/Close");
+            Assert.False(Menus.IsMenuOpen());
 
             // Progress made on another device is on the server: the next login brings it here, and pays nothing again.
             JObject server = Server;
@@ -231,6 +237,12 @@ namespace Game.Tests
             Do("click SettingsButton", "click InviteFriends", "wait 2");
             Assert.True(Menus.IsOpen<InviteFriendsWindow>());
             Assert.False(Menus.GetMenu<InviteFriendsWindow>().Invite.interactable);
+
+            // Friends picked one by one.
+            Do("click Friend 0", "click Friend 1", "click Invite");
+            Assert.Equal(new[] { "invite-0", "invite-1" }, (System.Collections.Generic.List<string>)Assert.Single(FB.AppRequests).Parameters["to"]);
+            FB.AppRequests.Clear();
+            Do("click RequestResultsWindow/Close", "click InviteFriends", "wait 2");
 
             Do("click ToggleAll", "click Invite");
             FB.Record request = Assert.Single(FB.AppRequests);

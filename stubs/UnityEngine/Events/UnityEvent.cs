@@ -1,6 +1,8 @@
-// Stand-in for Unity's UnityEngine.Events (UnityAction delegates, UnityEvent with and without an argument): runtime listeners only.
+// Stand-in for Unity's UnityEngine.Events (UnityAction delegates, UnityEvent with and without an argument): runtime listeners, and for
+// UnityEvent the inspector's wiring (AddPersistentListener, stand-in only), which Instantiate copies onto the clone and RemoveAllListeners keeps.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.Events
 {
@@ -37,13 +39,17 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
+        private List<UnityAction> m_PersistentCalls = new List<UnityAction>();
+
         public void AddListener(UnityAction call) { Add(call); }
+
+        public void AddPersistentListener(UnityAction call) { m_PersistentCalls.Add(call); }
 
         public void RemoveListener(UnityAction call) { Remove(call); }
 
         public void Invoke()
         {
-            foreach (UnityAction call in Calls.ToArray())
+            foreach (UnityAction call in m_PersistentCalls.Concat(Calls).ToArray())
             {
                 call();
             }
