@@ -62,9 +62,18 @@ namespace OBTETEC {
 			GetComponent<RectTransform>().sizeDelta = new Vector2(Screen.width + 1, Screen.height + 1) * 2;
 			onClick = delegate { wasClickedSwitch = true; };
 			SkipButton.onClick.AddListener(HandleClickSkip);
+			GameLoop.OnMapState += LaunchFirstChapter;
 		}
 		void OnDisable() {
 			SkipButton.onClick.RemoveListener(HandleClickSkip);
+			GameLoop.OnMapState -= LaunchFirstChapter;
+		}
+
+		// The first chapter runs when the world map shows until it has ended once, skipped or not.
+		void LaunchFirstChapter() {
+			if (!GameData.HasDoneWorldTut(0)) {
+				Launch(0, () => GameData.SetWorldTutDone(0));
+			}
 		}
 
 		//------------------------------------------------------

@@ -5,6 +5,7 @@ using OBTETEC;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Zenject;
 
 namespace Game.Tests
 {
@@ -113,6 +114,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheMapTutorialRunsOnTheFirstMapUntilSkippedAndNeverAgain()
+        {
+            PlayerPrefs.DeleteKey("WorldTut0");
+            PlayerPrefs.Save();
+            Host.Start();
+            WorldTut tut = UnityEngine.Object.FindObjectOfType<WorldTut>();
+            Assert.Equal(Term("TutPostcards0"), tut.MessageText.text);
+            Assert.True(tut.MessageBox.activeSelf && UnityEngine.Object.FindObjectOfType<SceneContext>().Container.Resolve<TouchLock>().IsLocked);
+
+            // Next: the right menu opens and the second message points at its journey button; Skip ends the chapter.
+            Host.Run("click NextButton");
+            Engine.RunSeconds(2);
+            Assert.Equal(Term("TutPostcards1"), tut.MessageText.text);
+            Host.Run("click SkipButton");
+            Engine.RunSeconds(1);
+            Assert.False(tut.MessageBox.activeSelf || tut.GetComponent<Canvas>().enabled);
+            Assert.True(GameData.HasDoneWorldTut(0));
+
+            Engine.LoadScene("game");
+            Engine.Run(61);
+            Assert.False(UnityEngine.Object.FindObjectOfType<WorldTut>().GetComponent<Canvas>().enabled);
+            Assert.Empty(Debug.Errors);
+        }
+
+        [Fact]
         public void TheLevelTutorialTakesOnlyItsStepsTapAndGrantsTheDustersItLentOnceWon()
         {
             StartPast(11);
@@ -129,6 +155,9 @@ namespace Game.Tests
             Engine.RunSeconds(2);
             Assert.Equal(board, Board());
             Assert.Equal(BoostType.None, level.ActivatedBoost.Type);
+            Host.Run("click PauseButton");
+            Engine.Run(30);
+            Assert.False(Menus.IsOpen<MenuPause>());
             Host.Run("click ContinueButton");
             Engine.RunSeconds(1);
 

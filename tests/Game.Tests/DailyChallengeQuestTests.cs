@@ -29,7 +29,7 @@ namespace Game.Tests
             // A new launch: the quest condition's scan of the levels, kept in a static, starts again.
             typeof(OBTETEC.ConditionManagers.LevelCompletionConditionManager).GetNestedType("HasLessThanPerfectLevelCondition", BindingFlags.NonPublic)
                 .GetField("s_FirstLTPLevelIdx", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
-            foreach (string key in new[] { "Lauched", "FTUECharmsMenuPlay", "FTUECharmsIngame", "FTUECharmsDupes", "FTUECharmsCollection" })
+            foreach (string key in new[] { "Lauched", "FTUECharmsMenuPlay", "FTUECharmsIngame", "FTUECharmsDupes", "FTUECharmsCollection", "WorldTut0", "News_1" })
             {
                 PlayerPrefs.SetInt(key, 1);
             }

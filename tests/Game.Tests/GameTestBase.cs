@@ -21,6 +21,10 @@ namespace Game.Tests
             Engine.Reset();
             FacebookManager.Friends.Clear();
             UnityEngine.Random.InitState(seed);
+            // The map's tutorial and the what's-new menu already seen; the tests of those two clear these.
+            GameData.SetWorldTutDone(0);
+            GameData.MarkNewAsSeen(1);
+            PlayerPrefs.Save();
         }
 
         protected static MenuManager Menus => MenuManager.Instance;

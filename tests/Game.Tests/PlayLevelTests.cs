@@ -176,6 +176,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheHudsPauseButtonOpensThePauseMenu()
+        {
+            PlayLevel1();
+            Assert.Equal("", Host.Click("PauseButton"));
+            Engine.Run(30);
+            Assert.True(Menus.IsOpen<MenuPause>());
+        }
+
+        [Fact]
         public void ALoneBlocksTapPopsNothingAndCostsNoMove()
         {
             PlayLevel1();

@@ -42,5 +42,22 @@ namespace Game.Tests
             }
             Assert.True(MenuManager.Instance.IsOpen<ShopMenu>());
         }
+
+        [Fact]
+        public void TheWhatsNewMenuOpensOnTheFirstMapAndNotOnTheNextStart()
+        {
+            PlayerPrefs.DeleteKey("News_1");
+            PlayerPrefs.Save();
+            Host.Start();
+            Assert.Contains("menus open: WhatsNewMenu  queued: none", Host.Show());
+            Assert.Equal("", Host.Click("WhatsNewMenu/Close"));
+            Engine.Run(30);
+            Assert.False(MenuManager.Instance.IsMenuOpen());
+
+            Engine.LoadScene("game");
+            Engine.Run(61);
+            Assert.False(MenuManager.Instance.IsMenuOpen());
+            Assert.Empty(Debug.Errors);
+        }
     }
 }
