@@ -65,32 +65,22 @@ namespace GameServers
             }
         }
 
-        static void Start(Func<HttpListenerRequest, string, (int, string)> handler, params string[] settings)
+        static void Start(Func<HttpListenerRequest, string, (int, string)> handler, string setting, string fallback)
         {
-            if (s_Listeners.ContainsKey(settings[0]))
+            if (s_Listeners.ContainsKey(setting))
             {
                 return;
             }
-            string[] urls = new string[settings.Length / 2];
-            for (int i = 0; i < urls.Length; i++)
-            {
-                urls[i] = Environment.GetEnvironmentVariable(settings[2 * i]) ?? settings[2 * i + 1];
-            }
-            int port = new Uri(urls[0]).Port;
+            string url = Environment.GetEnvironmentVariable(setting) ?? fallback;
+            int port = new Uri(url).Port;
             HttpListener listener = Listen(port);
             if (listener == null)
             {
                 int free = FreePort();
                 listener = Listen(free);
-                for (int i = 0; i < urls.Length; i++)
-                {
-                    if (new Uri(urls[i]).Port == port)
-                    {
-                        Environment.SetEnvironmentVariable(settings[2 * i], urls[i].Replace(":" + port, ":" + free));
-                    }
-                }
+                Environment.SetEnvironmentVariable(setting, url.Replace(":" + port, ":" + free));
             }
-            s_Listeners.Add(settings[0], listener);
+            s_Listeners.Add(setting, listener);
             new Thread(() => Serve(listener, handler)) { IsBackground = true }.Start();
         }
 

@@ -38,8 +38,7 @@ namespace UnityEngine
 
         public string url { get; private set; }
         readonly int m_Frame = Time.frameCount;
-        bool m_Done;
-        public bool isDone { get { return m_Done && Time.frameCount > m_Frame; } }
+        public bool isDone { get { return Time.frameCount > m_Frame; } }
         public string error { get; private set; }
         public byte[] bytes { get; private set; }
         public string text { get; private set; }
@@ -84,7 +83,6 @@ namespace UnityEngine
             }
             text = Encoding.UTF8.GetString(bytes);
             bytesDownloaded = bytes.Length;
-            m_Done = true;
         }
 
         public Texture2D texture
