@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using GameHost;
 using OBTETEC;
 using UnityEngine;
@@ -57,6 +59,29 @@ namespace Game.Tests
             Engine.LoadScene("game");
             Engine.Run(61);
             Assert.False(MenuManager.Instance.IsMenuOpen());
+            Assert.Empty(Debug.Errors);
+        }
+
+        [Fact]
+        public void TheEndOfTheInputQuitsTheGameSoTheNextRunKeepsTheSkippedTutorialAndClosedNews()
+        {
+            PlayerPrefs.DeleteKey("WorldTut0");
+            PlayerPrefs.DeleteKey("News_1");
+            PlayerPrefs.Save();
+            TextWriter output = Console.Out;
+            Console.SetIn(new StringReader("click SkipButton\nframes 1\nclick WhatsNewMenu/Close\nframes 30\n"));
+            Console.SetOut(TextWriter.Null);
+            try
+            {
+                Program.Main();
+            }
+            finally
+            {
+                Console.SetOut(output);
+            }
+
+            Host.Start();
+            Assert.False(MenuManager.Instance.IsMenuOpen() || UnityEngine.Object.FindObjectOfType<WorldTut>().GetComponent<Canvas>().enabled);
             Assert.Empty(Debug.Errors);
         }
     }
