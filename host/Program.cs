@@ -21,6 +21,7 @@ namespace GameHost
                     Console.Error.WriteLine(line + ": " + e.Message);
                 }
             }
+            UnityEngine.Engine.ApplicationPause(true);
             UnityEngine.Application.Quit();
             GameServers.Servers.StopAll();
             return 0;

@@ -63,8 +63,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheEndOfTheInputQuitsTheGameSoTheNextRunKeepsTheSkippedTutorialAndClosedNews()
+        public void TheEndOfTheInputPausesAndQuitsTheGameSoTheNextRunKeepsTheSkippedTutorialClosedNewsAndLifeTimer()
         {
+            StartPast(1, lives: 4);
             PlayerPrefs.DeleteKey("WorldTut0");
             PlayerPrefs.DeleteKey("News_1");
             PlayerPrefs.Save();
@@ -79,6 +80,7 @@ namespace Game.Tests
             {
                 Console.SetOut(output);
             }
+            Assert.Equal(InitScript.RestLifeTimer, GameData.GetRestLifeTime());
 
             Host.Start();
             Assert.False(MenuManager.Instance.IsMenuOpen() || UnityEngine.Object.FindObjectOfType<WorldTut>().GetComponent<Canvas>().enabled);
