@@ -31,7 +31,7 @@ namespace OBTETEC
                     Bowl b = _Target as Bowl;
                     // The first hit on a two-layer bowl gives CollectByFallOver, and the final hit
                     // gives CollectByPowerup.
-                    _OutFinalActions.Add(_Target, b.TryRemove() ? EFinalAction.CollectByPowerup : EFinalAction.CollectByFallOver);
+                    _OutFinalActions[_Target] = b.TryRemove() ? EFinalAction.CollectByPowerup : EFinalAction.CollectByFallOver;
                     return true;
 
                 case ETriggerContext.Transform:

@@ -30,7 +30,7 @@ namespace OBTETEC
                         return true;
                     }
                     ColorBowl a = _Target as ColorBowl;
-                    _OutFinalActions.Add(_Target, a.TryRemove() ? EFinalAction.CollectByPowerup : EFinalAction.CollectByFallOver);
+                    _OutFinalActions[_Target] = a.TryRemove() ? EFinalAction.CollectByPowerup : EFinalAction.CollectByFallOver;
 
                     return true;
 

@@ -193,6 +193,20 @@ namespace Game.Tests
             TapAndCount(Beside(bowl), "Bowl", b => b is Bowl);
             Assert.True(bowl == null);
 
+            // Power-ups of one pass that all hit a bowl hand it on twice in one list: each hit takes a layer.
+            bowl = Piece<Bowl>(b => b.PieceCount == 2);
+            goal = Goal("Bowl");
+            bool ended = false;
+            System.Collections.IEnumerator Pass()
+            {
+                yield return LevelManager.Instance.ExecuteTrigger(new TriggerContext(ETriggerContext.PowerUp, new List<Block> { bowl, bowl }));
+                ended = true;
+            }
+            LevelManager.Instance.StartCoroutine(Pass());
+            Engine.RunSeconds(4);
+            Assert.True(ended && bowl == null && Debug.Errors.Count == 0);
+            Assert.Equal(goal - 1, Goal("Bowl"));
+
             Open(54);
             CardDeck deck = Piece<CardDeck>(b => Beside(b) != null);
             goal = Goal("CardDeck");
