@@ -122,9 +122,12 @@ public class CanvasSideMenus : MonoBehaviour
         if (openedMenuId == -1)
             return;
 
-        // Only fades the overlay; the panel and the active child menu stay where they are.
+        // Fades the overlay, slides the main panel back and hides the active child menu.
+        commonRoot.DOComplete();
         blackOverlay.raycastTarget = false;
         blackOverlay.DOFade(0, blackOverlayFadeDuration);
+        commonRoot.DOAnchorPosX(0, mainPanelMoveDuration);
+        menusRoot.GetChild(openedMenuId).gameObject.SetActive(false);
 
         openedMenuId = -1;
 	}
