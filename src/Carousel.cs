@@ -34,7 +34,7 @@ public class Carousel
         // ComputeElementProps treats as hidden.
         c_numFaceCards = Mathf.Min(c_numFaceCards, MaxFaceCards);
         SortingOrder = new int[c_numCards];
-        SetRotationAndUpdateSortingOrder(focusedIndex);
+        SetFocused(focusedIndex);
         UpdateSortingOrder();
     }
 
@@ -104,8 +104,9 @@ public class Carousel
     public void Drag(float rotationDelta)
     {
         var dt = Time.time - m_lastDragTime;
+        m_lastDragTime = Time.time;
         SetRotationAndUpdateSortingOrder(Rotation + rotationDelta);
-        // Speed is the rotation delta over the time since BeginDrag. A zero interval turns 0/0
+        // Speed is the rotation delta over the time since the previous drag step. A zero interval turns 0/0
         // into NaN, which the next lines reset to 0.
         m_speed = rotationDelta / dt;
         m_speed = Mathf.Clamp(m_speed, -MaxRotationSpeed, MaxRotationSpeed);
@@ -222,7 +223,7 @@ public class Carousel
         // never gets a negative value.
         int f = Focused + c_numCards - c_numFaceCards / 2;
         for (int i = 0; i < c_numCards - c_numFaceCards; i++)//unoccupied
-            SortingOrder[i] = i + c_numFaceCards;
+            SortingOrder[i] = (i + c_numFaceCards + f) % c_numCards;
         for (int i = 0; i < c_numFaceCards; i++)//focus behind-out-in
         {
             // Interleaves the face cards from the edges inward (0, n-1, 1, n-2, ...), so the
