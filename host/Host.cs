@@ -44,7 +44,7 @@ namespace GameHost
                 case "tap": return Tap(int.Parse(a[1]), int.Parse(a[2]));
                 case "key": Input.SetKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), a[1], true)); Engine.Frame(); return "";
                 case "touch": Touch(new Vector3((float)Arg(a[1], typeof(float)), (float)Arg(a[2], typeof(float)), 0f)); return "";
-                case "drag": Drag(new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[3]), F(a[4])), a.Length > 5 ? int.Parse(a[5]) : 10); return "";
+                case "drag": Drag(new Vector2(F(a[1]), F(a[2])), new Vector2(F(a[3]), F(a[4])), a.Length > 5 ? int.Parse(a[5]) : 10, a.Length > 6 ? int.Parse(a[6]) : 0); return "";
                 case "click": return Click(line.Substring(line.IndexOf("click") + 5));
                 case "show": return Show();
                 case "account": Environment.SetEnvironmentVariable("FB_ACCOUNT_FILE", a.Length > 1 ? a[1] : null); return "";
@@ -74,9 +74,9 @@ namespace GameHost
             Engine.Frame();
         }
 
-        // A finger pressed at one screen point, moved to another over some frames and lifted; the top menu, when it
-        // handles drags, gets the pointer's drag events (there is no raycast).
-        public static void Drag(Vector2 from, Vector2 to, int frames)
+        // A finger pressed at one screen point, held there for some frames, moved to another over some frames and lifted;
+        // the top menu, when it handles drags, gets the pointer's drag events (there is no raycast).
+        public static void Drag(Vector2 from, Vector2 to, int frames, int hold = 0)
         {
             Menu top = MenuManager.Instance?.GetOnTopMenu();
             GameObject ui = top is IDragHandler ? top.gameObject : null;
@@ -85,15 +85,15 @@ namespace GameHost
                 ExecuteEvents.PointerDown(ui, from);
             }
             Vector2 p = from;
-            for (int i = 0; i <= frames + 1; i++)
+            for (int i = 0; i <= hold + frames + 1; i++)
             {
-                Vector2 next = from + (to - from) * Mathf.Clamp01((float)i / frames);
-                if (ui != null && i > 0 && i <= frames)
+                Vector2 next = from + (to - from) * Mathf.Clamp01((float)(i - hold) / frames);
+                if (ui != null && i > 0 && i <= hold + frames)
                 {
                     ExecuteEvents.DragTo(next);
                 }
-                Input.SetMouse(next, i <= frames);
-                Input.SetTouches(new UnityEngine.Touch { position = next, deltaPosition = next - p, phase = i == 0 ? TouchPhase.Began : i > frames ? TouchPhase.Ended : TouchPhase.Moved });
+                Input.SetMouse(next, i <= hold + frames);
+                Input.SetTouches(new UnityEngine.Touch { position = next, deltaPosition = next - p, phase = i == 0 ? TouchPhase.Began : i > hold + frames ? TouchPhase.Ended : TouchPhase.Moved });
                 p = next;
                 Engine.Frame();
             }

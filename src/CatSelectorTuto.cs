@@ -75,7 +75,7 @@ public class CatSelectorTuto : MonoBehaviour
 		_Cat.transform.position -= Vector3.back * 5;
 		DisableTutoObj();
 		_Cat = MonoBehaviourSingleton<MenuManager>.Instance.GetMenu<CatSelectorMenu>().GetUnselectedCat();
-		StartCoroutine(Step3());
+		StartCoroutine(Step1(_Cat));
 	}
 
 	IEnumerator Step1(SelectableCat _Cat)

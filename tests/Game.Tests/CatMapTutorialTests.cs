@@ -91,6 +91,14 @@ namespace Game.Tests
             Assert.Equal(0, Selector.m_SelectedCatIndex);
             Assert.Equal("0", Skin(UnityEngine.Object.FindObjectOfType<CatOnTheMap>()));
             Assert.Equal("0", Skin(UnityEngine.Object.FindObjectOfType<CatBoosterAnimator>()));
+            // Then it points at the nearest other cat: a press held there a second, then stroked, fills its petting gauge.
+            Assert.Equal(Term("CatSelector2"), Message(tuto));
+            SelectableCat other = Selector.GetUnselectedCat();
+            Vector3 at = Camera.main.WorldToScreenPoint(other.transform.position);
+            Host.Drag(at, at + new Vector3(1000, 1000), 150, 70);
+            Assert.True(other.m_PettingGauge >= 1f);
+            Engine.RunSeconds(1);
+            Assert.Equal(0, GameData.GetSkin());
             // Its last step: a tap on the close button ends it and closes the selector.
             Assert.Equal(Term("CatSelector4"), Message(tuto));
             TouchAt(Selector.transform.Find("Close"), 2);
