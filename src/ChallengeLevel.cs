@@ -60,6 +60,11 @@ public class ChallengeLevel : MonoBehaviour, IPointerClickHandler
 		m_extraLifeInitialPos = m_extraLifeRenderer.rectTransform.anchoredPosition;
 	}
 
+	void OnDisable()
+	{
+		m_extraLifeRenderer.rectTransform.anchoredPosition = m_extraLifeInitialPos;
+	}
+
 	private void Update()
 	{
 		if (m_extraLifeRenderer.gameObject.activeInHierarchy)
