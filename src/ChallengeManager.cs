@@ -108,6 +108,7 @@ public class ChallengeManager : MonoBehaviour
 		if (CurrentChallenge == null && challenge != null)
 		{
 			CurrentChallenge = challenge;
+			m_currentLevel = -1;
 
 			if (GameData.GetOpenLevelTest() == 0 && !alreadyShowedPopup)
 			{
