@@ -150,8 +150,8 @@ public partial class DailyReward : MonoBehaviour
 
 	private RectTransform GetTodayRewardItemRectTransform(IList<DailyRewardData> items, int todayRewardItemIndex)
 	{
-		// Cells are picked from the end, so the child order is the reverse of the item order.
-		return _scroll.content.GetChild(items.Count - 1 - todayRewardItemIndex).GetComponent<RectTransform>();
+		// Cells are picked in item order, so child i holds item i.
+		return _scroll.content.GetChild(todayRewardItemIndex).GetComponent<RectTransform>();
 	}
 
 	private void PopulateScrollRect(IList<DailyRewardData> items, int todayRewardItemIndex)
@@ -159,7 +159,7 @@ public partial class DailyReward : MonoBehaviour
 		for(var i = 0; i < items.Count; i ++)
 		{
 			var item = items[i];
-			// Here child i is matched to item i, the opposite order from
+			// Here child i is matched to item i, the same order as
 			// GetTodayRewardItemRectTransform.
 			var cell = _scroll.content.GetChild(i).GetComponent<DailyRewardCell>();
 			cell.Initialize(i+1, item.NumberOfStars, GetStatus(i, todayRewardItemIndex));
