@@ -32,6 +32,8 @@ public class FriendPickerController : IInitializable
             .OnClickAsObservable()
             .Subscribe(e =>
             {
+                if (_callback == null)
+                    return;
                 _callback(
                     _friends.Collection.Where(x => x.Selected.Value)
                     .Select(x => x.Data.FacebookID)
