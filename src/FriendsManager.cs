@@ -160,6 +160,8 @@ public class InviteFriendsManager : MonoBehaviour
 		}
         if(treated >= invitableFriendsData.Count)
 		{
+			// Every picture has been tried, so the window may open even if some failed.
+			areEnoughPicturesLoaded = true;
 			yield break;
 		}
 
