@@ -889,6 +889,11 @@ public static class GameData
     {
         // Writing any level also overwrites the single stored hash, so saving a new challenge
         // discards both current and max levels of the previous one from the lookup.
+        if (PlayerPrefs.GetInt(c_ChallengeHash, challengeHash) != challengeHash)
+        {
+            PlayerPrefs.SetInt(c_ChallengeCurrentLevel, 0);
+            PlayerPrefs.SetInt(c_ChallengeMaxLevel, 0);
+        }
         PlayerPrefs.SetInt(c_ChallengeHash, challengeHash);
         PlayerPrefs.SetInt(key, level);
 

@@ -128,9 +128,16 @@ namespace Game.Tests
         }
 
         // Past level 46 the map's button counts down the week's challenge; opening it lays out its waypoints.
-        string[] OpenChallenge(int level, int lives = 5, int waypointsDone = 0)
+        string[] OpenChallenge(int level, int lives = 5, int waypointsDone = 0, int lastChallengeMax = 0)
         {
             Profile(level, lives);
+            if (lastChallengeMax > 0)
+            {
+                PlayerPrefs.SetInt(GameData.c_ChallengeHash, 1);
+                PlayerPrefs.SetInt(GameData.c_ChallengeCurrentLevel, lastChallengeMax);
+                PlayerPrefs.SetInt(GameData.c_ChallengeMaxLevel, lastChallengeMax);
+                PlayerPrefs.Save();
+            }
             Start();
             CloseLaunchMenus();
             if (waypointsDone > 0)
@@ -176,7 +183,8 @@ namespace Game.Tests
         [Fact]
         public void AWonWaypointMovesTheCatOnWithALifeAndALossRestartsTheChallengeAfterOneRetryByVideo()
         {
-            OpenChallenge(47, 3);
+            // An earlier challenge's progress (five waypoints) is not this one's.
+            OpenChallenge(47, 3, 0, 5);
             Challenge challenge = Challenges.CurrentChallenge;
             Play<MenuPlayChallenge>();
             Assert.Equal(LevelManager.Instance.CurrentLevel.Limit + challenge.additionalMovesByLevel[0], LevelManager.Instance.RemainingMoves);
