@@ -24,7 +24,15 @@ public class InviteFriendsGift : MonoBehaviour
 	void Start()
 	{
 		if (NetworkManager.dataManager != null)
+		{
+			NetworkManager.dataManager.OnDataSynched -= OnLoginCompleted;
 			NetworkManager.dataManager.OnDataSynched += OnLoginCompleted;
+		}
+	}
+
+	void OnEnable()
+	{
+		Start();
 	}
 
 	void OnDisable()
