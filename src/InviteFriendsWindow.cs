@@ -69,14 +69,36 @@ public class InviteFriendsWindow : Menu // A window that displays the friends th
             // events before any cell is filled are ignored.
             if(highestFriendToShow != value && allowedScroll)
             {
-                // A jump of 10 or more rows is dropped without storing the new value, so the next
-                // small step is measured from the old row.
+                // A jump of 10 or more rows refills every pooled cell around the new top row
+                // instead of swapping them one by one.
                 if(Mathf.Abs(value - highestFriendToShow) < 10) // Impossible to move faster than the farthest cell
                 {
                     LoadUnloadCell(value, highestFriendToShow);
                     highestFriendToShow = value;
                 }
+                else
+                {
+                    RefillAllCells(value);
+                    highestFriendToShow = value;
+                }
             }
+        }
+    }
+
+    private void RefillAllCells(int highestCellIndex)
+    {
+        if (!isStreamingNecessary)
+            return;
+
+        int firstIndex = Mathf.Clamp(highestCellIndex - topOrBottomToPreload, 0, inviteMgrInstance.invitableFriendsData.Count - InvitableGOContainer.Length);
+
+        for (int i = 0; i < InvitableGOContainer.Length; i++)
+        {
+            int friendIndex = firstIndex + i;
+            InvitableGOContainer[i].InvitableFriendIndex = friendIndex;
+            InvitableGOContainer[i].cellContainer.GetComponent<FacebookFriendPrefab>().Reset();
+            StartCoroutine(SetCellInfo(InvitableGOContainer[i], inviteMgrInstance.invitableFriendsData[friendIndex]));
+            InvitableGOContainer[i].cellContainer.GetComponent<RectTransform>().localPosition = new Vector2(InvitableGOContainer[i].cellContainer.GetComponent<RectTransform>().localPosition.x, ((-1 * friendIndex) * cellTotalHeight) + cellInitialOffset);
         }
     }
 
@@ -161,6 +183,7 @@ public class InviteFriendsWindow : Menu // A window that displays the friends th
         // The part before the first yield runs inside StartCoroutine, so the name text is set
         // before the caller moves the cell.
         Sprite sprite = new Sprite();
+        int expectedIndex = cell.InvitableFriendIndex;
         FacebookFriendPrefab cellFBPrefab = cell.cellContainer.GetComponent<FacebookFriendPrefab>();
 
         if (data.name.Contains("\\u"))
@@ -195,6 +218,9 @@ public class InviteFriendsWindow : Menu // A window that displays the friends th
         {
             yield return null;
         }
+
+        if (cell.InvitableFriendIndex != expectedIndex)
+            yield break;
         
         cell.cellContainer.name = data.name;
         cellFBPrefab.Init(data.sprite, data.name, data.inviteTokenID, OnFriendSelected, OnFriendUnselected);
@@ -477,6 +503,7 @@ public class InviteFriendsWindow : Menu // A window that displays the friends th
 
         }
 
+        shownCells = 0;
         InvitableGOContainer = null;
 
         base.OnDisable();
