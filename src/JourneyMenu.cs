@@ -216,7 +216,7 @@ public class JourneyMenu : Menu
 		visibleWorldsNumber = 1 + (int)Mathf.Floor(scrollableHeight / ((leftWorldHeight + rightWorldHeight)*0.5f));
 		// Rounded up to an even count so the pool can always be filled in even/odd pairs.
 		preloadedWorldsNumber = 2 * topOrBottomToPreload + visibleWorldsNumber + (visibleWorldsNumber % 2 == 0 ? 0 : 1);
-		preloadedWorldsNumber = preloadedWorldsNumber >= worldsFullNames.Count ? worldsFullNames.Count : preloadedWorldsNumber;
+		preloadedWorldsNumber = preloadedWorldsNumber >= worldsFullNames.Count ? worldsFullNames.Count - worldsFullNames.Count % 2 : preloadedWorldsNumber;
         worlds_Stream = new JourneyWorldStreamContainer[preloadedWorldsNumber];
 
         //initializing the array containig the sprites names,
@@ -741,6 +741,7 @@ public class JourneyMenu : Menu
         //refactore to avoid having any duplicate world
         if (last % 2 == 1)
             last++;
+        last = Mathf.Max(0, Mathf.Min(last, (worldsFullNames.Count - preloadedWorldsNumber) & ~1));
 
         first = last + preloadedWorldsNumber;
 
