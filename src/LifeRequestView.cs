@@ -50,7 +50,11 @@ public class LifeRequestView : MonoBehaviour
 
     this.RefreshIndex(index);
 
-    this.FriendText.text = string.Format(this.FriendText.text, friendData.Name, friendText);
+    this.FriendText.text = string.Format(this.FriendText.text, friendData != null ? friendData.Name : string.Empty, friendText);
+    if (friendData == null)
+    {
+      yield break;
+    }
     if (friendData.picture == null)
     {
       yield return new WaitUntil(() => friendData.picture != null);
