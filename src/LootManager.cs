@@ -66,8 +66,8 @@ public class LootManager
     }
 
     /// <summary>
-    /// Every slot is forced to a count of one, overriding the 1 or 2 rolled for charms and the pool
-    /// object's own count.
+    /// Every charm slot is forced to a count of one, overriding the 1 or 2 rolled for charms; a
+    /// pool loot from the fallback roll keeps its own count.
     /// </summary>
     public Loot[] GetDupesReward(int count)
     {
@@ -75,7 +75,10 @@ public class LootManager
         for (int i = 0; i < count; i++)
         {
             rewards[i] = RollForDuplicate(rewards);
-            rewards[i].Count = 1;
+            if (rewards[i] is CharmLoot)
+            {
+                rewards[i].Count = 1;
+            }
         }
         return rewards;
     }
