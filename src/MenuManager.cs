@@ -60,8 +60,9 @@ public class MenuManager : MonoBehaviourSingleton<MenuManager>
         {
             m_lookupTable[menu.GetType()] = menu;
         }
-        // Dropped after building the table; from here on menus are reached only through GetMenu.
-        m_menus = null;
+        // In play mode, dropped after building the table; from here on menus are reached only through GetMenu.
+        if (Application.isPlaying)
+            m_menus = null;
     }
 
     public void StackMenu(Menu instance)

@@ -64,6 +64,7 @@ namespace UnityEngine
     public static class Application
     {
         public static bool isEditor { get { return false; } }
+        public static bool isPlaying { get { return true; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 
         public static string persistentDataPath
