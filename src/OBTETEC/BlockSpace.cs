@@ -402,10 +402,10 @@ namespace OBTETEC
 			// The new block starts above the board and drops into place. Each block already
 			// spawned in this column pushes the start up by one cell. For example, with 2 already
 			// spawned the start y is 2 * 0.82 = 1.64, while rows run downward from 0.
-			if (_Falling)
+			if (_Falling && Content != null)
 			{
-				// This assumes SpawnBlock created Content. Ghost or unhandled types leave it null
-				// or stale.
+				// Ghost or unhandled types create no block, so Content may be null and nothing
+				// falls.
 				Content.transform.localPosition =
 					new Vector2(Column * c_SpaceSize, _CountAlreadySpawned * c_SpaceSize);
 
