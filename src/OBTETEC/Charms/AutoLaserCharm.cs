@@ -23,14 +23,14 @@ namespace OBTETEC.Charms
         override protected List<Block> GetAreaOfEffect(Board board)
         {
             Block b = null;
-            // Asks the AI for one objective block; with none, the area holds a single null entry.
+            // Asks the AI for one objective block; with none, the area is empty and no turn is spent.
             var blocks = _ai.GetBlocksFromObjectives(board, 1, true);
             if (blocks.Count != 0)
             {
                 int index = UnityEngine.Random.Range(0, blocks.Count);
                 b = blocks[index];
             }
-            return new List<Block>() { b };
+            return b == null ? new List<Block>() : new List<Block>() { b };
         }
 
         override protected IEnumerator Finalizer(TriggerChainLink chainLink, List<Block> area)
