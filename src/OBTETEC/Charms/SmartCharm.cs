@@ -65,8 +65,11 @@ namespace OBTETEC.Charms
                     possibleTargetsAreas.AddRange(allAreas);
                 }
             }
-            // If no area was built here, MaxIndex runs on an empty sequence; behaviour then
-            // depends on MaxIndex.
+            // If no area was built here, an empty area is returned.
+            if (possibleTargetsAreas.Count == 0)
+            {
+                return new List<Block>();
+            }
             var finalIndex = possibleTargetsAreas
                     .Select(x => ComputeWeight(x, comboBlocks))
                     .MaxIndex();
