@@ -35,7 +35,7 @@ namespace OBTETEC
         public void AddGoal(int _Count)
         {
             m_Count += _Count;
-            LevelManager.Instance.UpdateCollectGoalUI(m_Goal, 1);
+            LevelManager.Instance.UpdateCollectGoalUI(m_Goal, _Count);
         }
 
         public override void PrecalculateResult(TriggerContext _Trigger)
