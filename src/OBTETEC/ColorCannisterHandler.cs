@@ -22,6 +22,7 @@ namespace OBTETEC
 					if (_Target.IsPumpkined())
 					{
 						_OutFinalActions.Add(_Target, EFinalAction.UnCage);
+						return true;
 					}
 					else if (_Target.AsSecondaryGoal() == (CollectGoal)(20 + (int)_Context.MatchColor))
 					{
