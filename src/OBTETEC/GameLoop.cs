@@ -221,6 +221,7 @@ namespace OBTETEC
             OnMapState = null;
             OnPreLose = null;
             OnLose = null;
+            OnPreWin = null;
             OnWin = null;
             OnTryQuit = null;
 
