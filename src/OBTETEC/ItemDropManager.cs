@@ -355,6 +355,7 @@ namespace OBTETEC
                 int index = 0;
                 foreach( BlockGroupConditionCheck checkGroup in BlockGroupConditions) {
                     if( checkGroup.BlockGroupToUseForDrop.OnlyTopRow && !IsTopRow( _Column, _Row)) {
+                        index++;
                         continue;
                     }
                     if( checkGroup.HasAllConditionsBeenMet( LevelManager.Instance.RemainingMoves)) {
@@ -477,7 +478,7 @@ namespace OBTETEC
 
         /// <summary>
         /// Replaces the default pool and rebuilds the type and cumulative lists from base weights.
-        /// DefaultDropGroupWeightList is not rebuilt here; GenerateWeightList does that.
+        /// DefaultDropGroupWeightList is also rebuilt here, through GenerateWeightList.
         /// </summary>
         void OnBlockGroupUpdated( BlockGroup _BlockGroup) {
             Debug.Log("Group block update : " + _BlockGroup);
@@ -495,6 +496,7 @@ namespace OBTETEC
                 totalWeight += element.Weight;
                 m_CumulativeWeights.Add(totalWeight);
             }
+            GenerateWeightList();
         }
 
         /// <summary>
