@@ -166,7 +166,7 @@ namespace OBTETEC
                 Destroy(m_upgradeFxInstance);
             }
 
-            base.OpenWindowInternal();
+            base.CloseWindowInternal();
             m_isOpen = false;
             m_upgradeButton.onClick.RemoveListener(HandleClickUpgrade);
             m_carouselBhv.OnStartMoving -= HandleCarouselStartSpinning;
