@@ -71,8 +71,8 @@ namespace OBTETEC
                 // at once and the frame poll below does the rest.
                 double secondsToMidnight = (tomorrow - DateTime.Now).TotalSeconds - 10.0;
                 yield return new WaitForSecondsRealtime((float) secondsToMidnight);
-                // Comparing Day alone works because tomorrow is exactly one day after today.
-                while (DateTime.Now.Day != tomorrow.Day)
+                // Comparing the full time works however long the app was suspended past midnight.
+                while (DateTime.Now < tomorrow)
                     yield return null;
                 foreach (Quest quest in Quests)
                     quest.Renew();
