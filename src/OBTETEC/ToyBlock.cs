@@ -38,10 +38,14 @@ namespace OBTETEC
                     space = space.Under;
                 }
 
-                // On the retry the power-up test is off, so the walk cannot hit the same dead end
-                // again; the recursion goes at most one level deep.
+                // On the retry the power-up test is off; if the walk still finds nothing the toy
+                // itself is the target, so the recursion goes at most one level deep.
                 if (space == null)
                 {
+                    if (isAllowedToDisruptPowerups)
+                    {
+                        return this;
+                    }
                     // Found Nothing, allow powerup disruption
                     return GetBlockToTargetToCollectThis(true);
                 }
