@@ -212,7 +212,10 @@ public class MenuManager : MonoBehaviourSingleton<MenuManager>
                 // back its position.
                 if((bool)m_tempOverlayCanvas)
                 {
-                    Destroy(m_tempOverlayGraphicRaycaster);
+                    if (m_tempOverlayGraphicRaycaster)
+                    {
+                        DestroyImmediate(m_tempOverlayGraphicRaycaster);
+                    }
                     Destroy(m_tempOverlayCanvas);
                     m_tempOverlayGraphicRaycaster = null;
                     m_tempOverlayCanvas = null;

@@ -273,7 +273,9 @@ namespace OBTETEC {
 				// Every object has a canvas here, either its own or the one added during setup.
 				objCanvas.sortingLayerID = objData[i].originalSortingLayerID;
 				objCanvas.sortingOrder = objData[i].originalSortingOrder;
-				Destroy(objData[i].tempGraphicRaycaster);
+				if (objData[i].tempGraphicRaycaster) {
+					DestroyImmediate(objData[i].tempGraphicRaycaster);
+				}
 				Destroy(objData[i].tempCanvas);
 			}
 			objData = null;

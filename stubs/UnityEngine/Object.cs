@@ -88,6 +88,14 @@ namespace UnityEngine
             }
         }
 
+        public static void DestroyImmediate(Object obj)
+        {
+            if (!IsNull(obj))
+            {
+                Engine.DestroyNow(obj);
+            }
+        }
+
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
