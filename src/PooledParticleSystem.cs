@@ -7,7 +7,7 @@ public class PooledParticleSystem : PooledObject
 
 	private void Start()
 	{
-		// OnEnable runs before Start, so the first activation sees only the serialized reference.
+		// OnEnable runs before Start, so the coroutine also fetches the component when the reference is empty.
 		if( _particleSystem == null )
 		{
 			_particleSystem = GetComponent<ParticleSystem>();
@@ -21,6 +21,7 @@ public class PooledParticleSystem : PooledObject
 
     private IEnumerator RepoolWhenFinished()
     {
+		if (_particleSystem == null) _particleSystem = GetComponent<ParticleSystem>();
 		if (_particleSystem == null) yield break;
 
 		_particleSystem.time = 0;
