@@ -110,7 +110,7 @@ public class ShopHelper {
         if (int.Parse(game[0]) < int.Parse(shop[0])) {
             match = false;
         }
-        else if (int.Parse(game[1]) < int.Parse(shop[1])) {
+        else if (int.Parse(game[0]) == int.Parse(shop[0]) && int.Parse(game[1]) < int.Parse(shop[1])) {
             match = false;
         }
         else {
