@@ -21,6 +21,7 @@ public class ShopManager : MonoBehaviour
     public List<ShopTileData> AllTileDatas { get; private set; }
 
     private bool canShowMenu = false;
+    private bool configFailed = false;
     [HideInInspector]
     public bool newProductsAdded = false;
 
@@ -51,17 +52,22 @@ public class ShopManager : MonoBehaviour
     {
         RetrieveConfigurationsFromServer();
 
-        // Touches stay locked until the new products are registered and the tiles are parsed; if
-        // either never happens, the lock is never released.
+        // Touches stay locked until the new products are registered and the tiles are parsed, or
+        // until the config is found to be unusable.
         using (_touchLock.GetDisposableLock(nameof(ShopManager) + "." + nameof(InitializePurchasingRequirements)))
         {
             // newProductsAdded is never set in this class, so this waits on something else to set
             // it.
-            yield return new WaitWhile(() => !newProductsAdded);
+            yield return new WaitWhile(() => !newProductsAdded && !configFailed);
 
-            // An empty tile list counts the same as a null one, so a config with zero tiles keeps
-            // this coroutine waiting.
-            yield return new WaitWhile(() => AllTileDatas == null || (AllTileDatas != null && AllTileDatas.Count == 0));
+            // An empty tile list counts the same as a null one; a config with zero tiles marks
+            // the config as failed and ends the wait.
+            yield return new WaitWhile(() => !configFailed && (AllTileDatas == null || (AllTileDatas != null && AllTileDatas.Count == 0)));
+        }
+
+        if (configFailed)
+        {
+            yield break;
         }
         
         // Prices are read only after products are registered, so the IAP integration knows every
@@ -119,6 +125,7 @@ public class ShopManager : MonoBehaviour
                     else
                     {
                         canShowMenu = false;
+                        configFailed = true;
                     }
                 }));
             }, !UseLiveConfig));
@@ -185,6 +192,10 @@ public class ShopManager : MonoBehaviour
                 // AllTileDatas is set before the products register, but the init coroutine also
                 // waits for newProductsAdded, so prices are never read too early.
                 AllTileDatas = shopContents.tiles;
+                if (AllTileDatas == null || AllTileDatas.Count == 0)
+                {
+                    configFailed = true;
+                }
 
                 List<string> newProductIds = new List<string>();
                 int packageCount = 0;
@@ -240,6 +251,7 @@ public class ShopManager : MonoBehaviour
                 // Any read error keeps canShowMenu false, so WaitToShowShopMenu runs into its
                 // timeout.
                 canShowMenu = false;
+                configFailed = true;
                 if (error.Equals(ShopHelper.m_Error_FileNotFound))
                 {
                     Debug.LogError("ERROR! on downloading SHOP CONFIGURATION file from server");

@@ -152,6 +152,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OfflineWithNoStoredConfigTheTouchesAreFreed()
+        {
+            Host.Start();
+            Servers.Stop("SHOP_CONFIG_URL");
+            Servers.Stop("CONNECTION_CHECK_URL");
+            File.Delete(Path.Combine(DataPath, ShopHelper.m_localTestFileName));
+            Engine.LoadScene("game");
+            Engine.RunSeconds(15);
+            Assert.Null(ShopManager.Instance.AllTileDatas);
+            Assert.False(Resolve<TouchLock>().IsLocked);
+        }
+
+        [Fact]
         public void TheWelcomeOfferOpensFromLevel18ForThreeDays()
         {
             PlayerPrefs.SetInt(GameData.c_LastUnlockedLevel, 17);
