@@ -198,7 +198,7 @@ public class ShopMenu : Menu
                 {
                     // Tile prefabs are loaded from Resources/Shop/Tiles by the name in the config.
                     ShopBuyableTile contentPrefab = Resources.Load<ShopBuyableTile>("Shop/Tiles/" + tile.Prefab);
-                    shopCurrentTile = Instantiate(contentPrefab);
+                    shopCurrentTile = contentPrefab != null ? Instantiate(contentPrefab) : null;
 
                     if (shopCurrentTile != null)
                     {
