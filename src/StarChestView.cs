@@ -74,6 +74,8 @@ public class StarChestView : Menu
 
     private IEnumerator OpenCoroutine(Loot[] loots)
     {
+        // A queued view is not visible yet; the sequence starts once the menu is actually open.
+        yield return new WaitUntil(() => m_open);
         // Star bar buttons stay hidden for the whole sequence and come back only at the end of
         // OpenCoroutine.
         _starBar.HiddenButtons = true;

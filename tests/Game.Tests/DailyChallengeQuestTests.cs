@@ -104,9 +104,19 @@ namespace Game.Tests
             Assert.Equal(1, Object.FindObjectOfType<Zenject.SceneContext>().Container.Resolve<StarInventory>().GetCurrentStarsUnclamped());
             Assert.Equal(new[] { "1 Stars", "3 Stars", "5 Stars", "7 Stars", "9 Stars", "11 Stars", "1 Chest" },
                 menu.GetComponentsInChildren<DailyRewardCell>().Select(c => c.transform.Find("_starCount").GetComponent<Text>().text));
+            // A star chest given while this menu shows waits behind it: taps open nothing until the menu is closed.
+            int coins = GameData.GetCoins();
+            menu.GiveReward(new DailyReward.DailyRewardData(7, 0));
+            Host.Touch(new Vector3(540f, 960f, 0f));
+            Engine.RunSeconds(3);
+            Host.Touch(new Vector3(540f, 960f, 0f));
+            Engine.RunSeconds(3);
+            Assert.Equal(coins, GameData.GetCoins());
+            Assert.False(Object.FindObjectOfType<StarChestCard>());
             Host.Touch(Camera.main.WorldToScreenPoint(menu.transform.Find("Close").position));
             Engine.RunSeconds(2);
             Assert.False(Menus.IsOpen<DailyRewardMenu>());
+            Assert.True(Menus.IsOpen<StarChestView>());
 
             // The next launches, as the menu asks: nothing more within a day, the next slot the day after.
             DailyReward track = menu.GetComponentInChildren<DailyReward>(true);
