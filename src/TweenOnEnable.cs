@@ -24,12 +24,20 @@ public class TweenOnEnable : MonoBehaviour
     [SerializeField] private TweenData[] tweens;
     [SerializeField] private UnityEvent onComplete;
 
+    private Sequence sequence;
+    private Vector3 startPosition;
+    private Vector3 startScale;
+    private Quaternion startRotation;
+
     #region Unity Methods
     void OnEnable()
     {
         // Tweens in the list play one after another, each relative to the transform's value when
         // enabled.
-        var sequence = DOTween.Sequence();
+        startPosition = transform.position;
+        startScale = transform.localScale;
+        startRotation = transform.rotation;
+        sequence = DOTween.Sequence();
         foreach (var td in tweens)
         {
             Tweener tween = null;
@@ -69,6 +77,19 @@ public class TweenOnEnable : MonoBehaviour
                 onComplete.Invoke();
             });
         }
+    }
+
+    void OnDisable()
+    {
+        // An unfinished sequence is stopped and the transform returned to its value when enabled.
+        if (sequence != null && sequence.IsActive())
+        {
+            sequence.Kill();
+            transform.position = startPosition;
+            transform.localScale = startScale;
+            transform.rotation = startRotation;
+        }
+        sequence = null;
     }
 
     void OnDrawGizmosSelected()

@@ -105,6 +105,11 @@ namespace DG.Tweening
             finally { if (s != null) s.m_Quiet = false; }
         }
 
+        public bool IsActive()
+        {
+            return !m_Killed;
+        }
+
         public bool IsComplete()
         {
             return m_Complete;
