@@ -25,10 +25,6 @@ public class LeadboardManager : MonoBehaviourSingleton<LeadboardManager>
     void Start()
     {
         NetworkManager.OnLevelLeadboardLoaded += OnLeadboardFullLoad;
-        if (NetworkManager.dataManager != null)
-        {
-            NetworkManager.dataManager.OnDataSynched += OnLogin;
-        }
     }
 
     public void Appear()
@@ -59,6 +55,10 @@ public class LeadboardManager : MonoBehaviourSingleton<LeadboardManager>
     }
     void OnEnable()
     {
+        if (NetworkManager.dataManager != null)
+        {
+            NetworkManager.dataManager.OnDataSynched += OnLogin;
+        }
         loadingIndicator.gameObject.SetActive(true);
         facebookButton.gameObject.SetActive(!GameData.IsFacebookLogged());
         
