@@ -246,9 +246,9 @@ public class CatSelectorMenu : Menu, IDragHandler, IEndDragHandler, IBeginDragHa
 			}
 		}
 		
-		if (!GameData.HasDoneCatSelectorTutorial() && GameData.GetLastUnlockedLevelUnclamped() > 5 && GameData.GetPostcardCount() >= 0)
+		if (!GameData.HasDoneCatSelectorTutorial() && GameData.GetLastUnlockedLevelUnclamped() > 5 && GameData.GetLastUnlockedPostcardIndex() >= 0)
 		{
-			StartCoroutine(ScrollToCat(GameData.GetPostcardCount(), false));
+			StartCoroutine(ScrollToCat(GameData.GetLastUnlockedPostcardIndex(), false));
 		}
 		else
 		{
@@ -302,7 +302,7 @@ public class CatSelectorMenu : Menu, IDragHandler, IEndDragHandler, IBeginDragHa
 
 		// This repeats the tutorial condition from ScrollToWanted, so the tutorial replaces the
 		// new-cat announcement when both apply.
-		if (!GameData.HasDoneCatSelectorTutorial() && GameData.GetLastUnlockedLevelUnclamped() > 5 && GameData.GetPostcardCount() >= 0)
+		if (!GameData.HasDoneCatSelectorTutorial() && GameData.GetLastUnlockedLevelUnclamped() > 5 && GameData.GetLastUnlockedPostcardIndex() >= 0)
 		{
 			FindObjectOfType<CatSelectorTuto>().LaunchTuto();
 		}

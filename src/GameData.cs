@@ -315,7 +315,7 @@ public static class GameData
         PlayerPrefs.SetInt(c_TotalStars, _TotalStars);
     }
 
-    public static int GetPostcardCount()
+    public static int GetLastUnlockedPostcardIndex()
     {
         int unlocked = 0;
         while (IsPostcardUnlocked(unlocked) == true)
