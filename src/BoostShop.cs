@@ -111,7 +111,7 @@ public class BoostShop : Menu
 		int count = int.Parse(countText.text.Replace("x", string.Empty));
 		int price = int.Parse(priceText.text);
 
-        BuyBoost((BoostType)boostType, price, count);
+        BuyBoost(boostType, price, count);
 	}
 
     private string FirstLetterToUpper(string str)

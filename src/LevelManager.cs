@@ -384,7 +384,7 @@ public class LevelManager : MonoBehaviour
 
         foreach (var item in m_CurrentLevel.CollectGoals)
         {
-            var goalUI = (GameObject)Instantiate(m_ObjectivePrefab, m_FrameObjectives.transform);
+            var goalUI = Instantiate(m_ObjectivePrefab, m_FrameObjectives.transform);
             var goalProperties = goalUI.GetComponent<TopObjectivePrefabController>();
 
             Sprite blockSprite = null;
@@ -410,7 +410,7 @@ public class LevelManager : MonoBehaviour
 
         foreach (var item in m_CurrentLevel.ToyGoals)
         {
-            var goalUI = (GameObject)Instantiate(m_ObjectivePrefab, m_FrameObjectives.transform);
+            var goalUI = Instantiate(m_ObjectivePrefab, m_FrameObjectives.transform);
             var goalProperties = goalUI.GetComponent<TopObjectivePrefabController>();
 
             Sprite blockSprite = BlockManager.Instance.Manager.GetBlockSprite("Block_" + item.Key.ToString());
@@ -1749,7 +1749,7 @@ public class LevelManager : MonoBehaviour
             else
             {
                 int id = Random.Range(0, boardMatch.Count);
-                var newBlock = ((Block)(boardMatch[id])).Space.TransformInto(ItemDropManager.Instance.GetRandomMouseType());
+                var newBlock = boardMatch[id].Space.TransformInto(ItemDropManager.Instance.GetRandomMouseType());
                 m_GoalManager.Collect(newBlock);
                 // Each pre-boost takes a different block.
                 boardMatch.RemoveAt(id);

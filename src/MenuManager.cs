@@ -210,7 +210,7 @@ public class MenuManager : MonoBehaviourSingleton<MenuManager>
 
                 // Removes the Canvas and raycaster added by OverrideOverlaySortingLayer and puts
                 // back its position.
-                if((bool)m_tempOverlayCanvas)
+                if(m_tempOverlayCanvas)
                 {
                     if (m_tempOverlayGraphicRaycaster)
                     {

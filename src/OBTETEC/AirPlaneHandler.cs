@@ -48,7 +48,7 @@ namespace OBTETEC
                     // A match only counts when its colour matches the plane; this relies on the
                     // plane goals being ordered from AirPlane_Yellow in the same order as the match
                     // colours.
-                    if (_Target.AsSecondaryGoal() == (CollectGoal)(CollectGoal.AirPlane_Yellow + (int)_Context.MatchColor))
+                    if (_Target.AsSecondaryGoal() == CollectGoal.AirPlane_Yellow + (int)_Context.MatchColor)
                     {
                         if (_Target.IsCaged())
                         {

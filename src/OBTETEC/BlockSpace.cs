@@ -379,7 +379,7 @@ namespace OBTETEC
 			// Without an ItemDropManager the cast gives -1, which is not Empty. That value
 			// therefore goes straight to SpawnBlock, which most likely lands in its default case
 			// and leaves the cell unfilled.
-			BlockType newBlockType = (BlockType)(ItemDropManager.Instance != null ? ItemDropManager.Instance.GetNextBlockToSpawn() : (BlockType)(-1));
+			BlockType newBlockType = ItemDropManager.Instance != null ? ItemDropManager.Instance.GetNextBlockToSpawn() : (BlockType)(-1);
 			int newBlockParam = 0;
 
 			if (newBlockType == BlockType.Empty)

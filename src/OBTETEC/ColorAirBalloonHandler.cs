@@ -43,7 +43,7 @@ namespace OBTETEC
                     if (_Target.IsPumpkined())
                     {
                         _OutFinalActions.Add(_Target, EFinalAction.UnCage);
-                    }else if(_Target.AsSecondaryGoal() == (CollectGoal)(CollectGoal.AirBalloon_Yellow + (int)_Context.MatchColor))
+                    }else if(_Target.AsSecondaryGoal() == CollectGoal.AirBalloon_Yellow + (int)_Context.MatchColor)
                     {
                         AirBalloon colorTarget = _Target as AirBalloon;
 

@@ -42,7 +42,7 @@ namespace OBTETEC
                         _OutFinalActions.Add(_Target, EFinalAction.UnCage);                        
                         return true;
                     }
-                    else if (_Target.AsSecondaryGoal() == (CollectGoal)(CollectGoal.Bowl_Yellow + (int)_Context.MatchColor))
+                    else if (_Target.AsSecondaryGoal() == CollectGoal.Bowl_Yellow + (int)_Context.MatchColor)
                     {
                         if (_Target.IsCaged())
                         {
