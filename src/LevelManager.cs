@@ -963,8 +963,8 @@ public class LevelManager : MonoBehaviour
 
     private bool IsToy(Block block)
     {
-        // BlockType values 102 to 105 inclusive count as toys.
-        return block != null && ((int)block.BlockType >= 102 && (int)block.BlockType <= 105);
+        // BlockType values Toy1 to Toy4 inclusive count as toys.
+        return block != null && (block.BlockType >= BlockType.Toy1 && block.BlockType <= BlockType.Toy4);
     }
 
     private bool IsCollectableToy(Block _Block)
@@ -1118,7 +1118,7 @@ public class LevelManager : MonoBehaviour
                     {
                         var defaultTypes = ItemDropManager.Instance.GetDefaultBlockTypes();
                         int defaultBlockToSpawn = Random.Range(0, defaultTypes.Count);
-                        type = (BlockType)(12 + (int)(defaultTypes[defaultBlockToSpawn] - 21));
+                        type = BlockType.YarnBall_Yellow + (defaultTypes[defaultBlockToSpawn] - BlockType.Yellow);
                     }
                     break;
                 default:
@@ -1792,7 +1792,7 @@ public class LevelManager : MonoBehaviour
 
                     // Maps a default type to its yarn ball variant by offset. A type valued 21
                     // gives 12, and 22 gives 13.
-                    BlockType defaultType = (BlockType)(12 + (int)(defaultTypes[defaultBlockToSpawn] - 21));
+                    BlockType defaultType = BlockType.YarnBall_Yellow + (defaultTypes[defaultBlockToSpawn] - BlockType.Yellow);
 
                     Block newBlock = boardMatch[id].Space.TransformInto((defaultType));
                     m_GoalManager.Collect(newBlock);

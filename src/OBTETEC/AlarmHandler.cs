@@ -19,9 +19,8 @@ namespace OBTETEC
             // Countdowns only go down on turns the player started by tapping.
             if (_PlayerTap)
             {
-                // Alarm block types are the fixed numeric range 86 to 91. This has to be updated
-                // if the enum changes.
-                List<Block> alarms = _Board.FindBlocks(T => ((int)T.BlockType >= 86) && ((int)T.BlockType <= 91));
+                // Alarm block types are the range Alarm_Yellow to Alarm_Orange.
+                List<Block> alarms = _Board.FindBlocks(T => (T.BlockType >= BlockType.Alarm_Yellow) && (T.BlockType <= BlockType.Alarm_Orange));
 
                 bool isExploded = false;
 

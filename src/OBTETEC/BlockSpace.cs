@@ -80,7 +80,7 @@ namespace OBTETEC
 						// Vector3.back moves the object toward the camera. The bubble sits at
 						// -0.4, in front of blocks, which sit at -0.2.
 						effectGo.transform.localPosition = Position + Vector3.back * 0.4f;
-						effectGo.transform.localScale = new Vector3(0.54f, 0.54f, 1) * 1.25f;
+						effectGo.transform.localScale = new Vector3(Block.c_Scale, Block.c_Scale, 1) * 1.25f;
 						m_EffectObject = effectGo.AddComponent<SpriteRenderer>();
 						// Adding 20 places the bubble above blocks within about ten rows' worth of
 						// sorting steps.
@@ -697,7 +697,7 @@ namespace OBTETEC
 						// integer range 21 to 26, since the upper bound of the int overload of
 						// Random.Range is exclusive. The Group case never creates a block itself.
 						// The recursive SpawnBlock call does that, and it sets Type again.
-						SpawnBlock((BlockType)UnityEngine.Random.Range(21,27), _Effect, _OptionnalParam);
+						SpawnBlock((BlockType)UnityEngine.Random.Range((int)BlockType.Yellow, (int)BlockType.Orange + 1), _Effect, _OptionnalParam);
 					}
 				}
 				break;

@@ -74,7 +74,7 @@ public class CardDeck : Block {
         CardCount--;
         // Each removal plays a per-count FX at an offset of 34 from the remaining count. For
         // example, 9 cards left plays FX value 43.
-        MonoBehaviourSingleton<FXManagerSingletonAdapter>.Instance.FXManager.Play((FX)(CardCount + 34), transform.position);
+        MonoBehaviourSingleton<FXManagerSingletonAdapter>.Instance.FXManager.Play(FX.cardDeck0 + CardCount, transform.position);
         return CardCount <= 0;
     }
 

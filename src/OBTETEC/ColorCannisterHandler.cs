@@ -24,7 +24,7 @@ namespace OBTETEC
 						_OutFinalActions.Add(_Target, EFinalAction.UnCage);
 						return true;
 					}
-					else if (_Target.AsSecondaryGoal() == (CollectGoal)(20 + (int)_Context.MatchColor))
+					else if (_Target.AsSecondaryGoal() == CollectGoal.Cannister_Yellow + (int)_Context.MatchColor)
 					{
 						if (_Target.IsCaged())
 						{

@@ -21,7 +21,7 @@ namespace OBTETEC
 					}
 					// Cart secondary goals start at 61 plus the colour index, so only a
 					// same-colour match moves the cart.
-					if (_Target.AsSecondaryGoal() == (CollectGoal)(61 + (int)_Context.MatchColor))
+					if (_Target.AsSecondaryGoal() == CollectGoal.Cart_Yellow + (int)_Context.MatchColor)
 					{
 						if (_Target.IsCaged())
 						{

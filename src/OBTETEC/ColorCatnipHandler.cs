@@ -22,7 +22,7 @@ namespace OBTETEC
 						return true;
 					}
 					// Catnip secondary goals start at 14 plus the colour index.
-					if (_Target.AsSecondaryGoal() == (CollectGoal)(14 + (int)_Context.MatchColor))
+					if (_Target.AsSecondaryGoal() == CollectGoal.Catnip_Yellow + (int)_Context.MatchColor)
 					{
 						if (_Target.IsCaged())
 						{

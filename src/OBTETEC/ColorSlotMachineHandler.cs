@@ -16,7 +16,7 @@ namespace OBTETEC
 				case ETriggerContext.MatchNear:
 					// Slot machine secondary goals start at 46 plus the colour index; unlike the
 					// other coloured blocks, no cage or pumpkin check is made here.
-					if (_Target.AsSecondaryGoal() == (CollectGoal)(46 + (int)_Context.MatchColor))
+					if (_Target.AsSecondaryGoal() == CollectGoal.SlotMachine_Yellow + (int)_Context.MatchColor)
 					{
 						_OutFinalActions.Add(_Target, EFinalAction.Active);
 						return true;
