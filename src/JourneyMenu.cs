@@ -199,12 +199,12 @@ public class JourneyMenu : Menu
 
         // True when the world count is odd, so the number of left/right rows differs by one and
         // the height formula changes.
-        bool isWorldCountEven = (worldsFullNames.Count+1) % 2 == 0;
+        bool isWorldCountOdd = (worldsFullNames.Count+1) % 2 == 0;
 
         // Even case example: 7 worlds with heights 106.67 and 53.33 gives footer + 160 * 8 * 0.5 =
         // footer + 640.
         contentHeight = bottomReference.sizeDelta.y +
-            (isWorldCountEven ? //see creation loop on why the ternary operator
+            (isWorldCountOdd ? //see creation loop on why the ternary operator
             ((rightWorldHeight+leftWorldHeight) * (worldsFullNames.Count + 1) * 0.5f) :
             (rightWorldHeight * worldsFullNames.Count * 0.5f + leftWorldHeight * (worldsFullNames.Count * 0.5f + 1f)));
         //setting content height
@@ -366,16 +366,16 @@ public class JourneyMenu : Menu
         //assets the inputs is smaller than scroll height
         if (currentScrollHeight >= 0f && currentScrollHeight <= heightDifference)
         {
-            float downestWell = footerHeight;
+            float worldBottom = footerHeight;
             for (int worldIndex = 0; worldIndex < worldsFullNames.Count; worldIndex++)
             {
-                if (currentScrollHeight >= downestWell && currentScrollHeight <= downestWell + averageWorldHeight)
+                if (currentScrollHeight >= worldBottom && currentScrollHeight <= worldBottom + averageWorldHeight)
                 {                	
                     LowestWorld = worldIndex;
                     break;
                 }
 
-                downestWell += averageWorldHeight;
+                worldBottom += averageWorldHeight;
             }
         }
     }
@@ -389,7 +389,7 @@ public class JourneyMenu : Menu
 
 		//indicating whether the player scrolls down, up or stays still
         int sign = _lowestWorld - _prevLowestWorld;
-        int worldsSpritesLessOne = worldsSpritesNames.Length % 2 != 0 ? worldsSpritesNames.Length - 1 : worldsSpritesNames.Length;
+        int evenWorldCount = worldsSpritesNames.Length % 2 != 0 ? worldsSpritesNames.Length - 1 : worldsSpritesNames.Length;
 
         // Reassignment runs only when the new lowest world is even, so pairs move together; odd
         // lowest values change nothing.
@@ -421,13 +421,13 @@ public class JourneyMenu : Menu
 
                 // Freed pairs are refilled with the next pairs above the highest one still
                 // assigned.
-                for (int worldIndex = highestMapRefValue + 2; worldIndex <= worldsSpritesLessOne; worldIndex += 2)
+                for (int worldIndex = highestMapRefValue + 2; worldIndex <= evenWorldCount; worldIndex += 2)
                 {
                     for (int viewContentIndex = 0; viewContentIndex < worlds_Stream.Length; viewContentIndex += 2)
                     {
                         if (worlds_Stream[viewContentIndex].associatedTo == -1 && worlds_Stream[viewContentIndex + 1].associatedTo == -1)
                         {                            	
-                            if(worldIndex <= worldsSpritesLessOne - 2)
+                            if(worldIndex <= evenWorldCount - 2)
                             {
 	                            worlds_Stream[viewContentIndex].associatedTo = worldIndex;
 	                            worlds_Stream[viewContentIndex + 1].associatedTo = worldIndex + 1;
@@ -455,17 +455,17 @@ public class JourneyMenu : Menu
                 }
 
                 //calculate lowest value atm
-                int twoLowestMapRefValue = (worldsSpritesNames.Length & 1) != 0 ? worldsSpritesNames.Length - 1 : worldsSpritesNames.Length;
+                int lowestAssignedWorld = (worldsSpritesNames.Length & 1) != 0 ? worldsSpritesNames.Length - 1 : worldsSpritesNames.Length;
 
                 for (int viewContentIndex = 0; viewContentIndex < worlds_Stream.Length; viewContentIndex += 2)
                 {
                 	if (worlds_Stream[viewContentIndex].associatedTo != -1)
 			        {
-		                twoLowestMapRefValue = twoLowestMapRefValue >= worlds_Stream[viewContentIndex].associatedTo ? worlds_Stream[viewContentIndex].associatedTo : twoLowestMapRefValue;
+		                lowestAssignedWorld = lowestAssignedWorld >= worlds_Stream[viewContentIndex].associatedTo ? worlds_Stream[viewContentIndex].associatedTo : lowestAssignedWorld;
 		            }
                 }
 
-                for (int worldIndex = twoLowestMapRefValue - 2; worldIndex >= 0; worldIndex -= 2)
+                for (int worldIndex = lowestAssignedWorld - 2; worldIndex >= 0; worldIndex -= 2)
                 {
                     for (int viewContentIndex = 0; viewContentIndex < worlds_Stream.Length; viewContentIndex += 2)
                     {
@@ -708,45 +708,45 @@ public class JourneyMenu : Menu
         float lowerbound = _height - difference * 0.5f;
         float upperbound = _height + difference * 0.5f;
 
-        int first = 0;
-        int last = worldsFullNames.Count - 1;
+        int endWorld = 0;
+        int startWorld = worldsFullNames.Count - 1;
 
         //in the level is close the top of the scrollable area
         if (upperbound > contentHeight)
         {
-            last = worldsFullNames.Count - 1 - preloadedWorldsNumber;
+            startWorld = worldsFullNames.Count - 1 - preloadedWorldsNumber;
         }
         //if the level is close to the bottom
         else if (lowerbound < bottomStripe.sizeDelta.y)
         {
-            last = 0; //to be better checked out the reason as for why it's not first
+            startWorld = 0; //to be better checked out the reason as for why it's not first
         }
         //middle of the map
         else
         {
-            float halfLevelHeight = bottomStripe.sizeDelta.y;
+            float worldBottom = bottomStripe.sizeDelta.y;
 
             for (int worldIndex = 0; worldIndex < worldsFullNames.Count; worldIndex++)
             {
-                if (lowerbound > halfLevelHeight && lowerbound < halfLevelHeight + averageWorldHeight)
+                if (lowerbound > worldBottom && lowerbound < worldBottom + averageWorldHeight)
                 {
-                    last = worldIndex;
+                    startWorld = worldIndex;
                     break;
                 }
 
-                halfLevelHeight += averageWorldHeight;
+                worldBottom += averageWorldHeight;
             }
         }
 
         //refactore to avoid having any duplicate world
-        if (last % 2 == 1)
-            last++;
-        last = Mathf.Max(0, Mathf.Min(last, (worldsFullNames.Count - preloadedWorldsNumber) & ~1));
+        if (startWorld % 2 == 1)
+            startWorld++;
+        startWorld = Mathf.Max(0, Mathf.Min(startWorld, (worldsFullNames.Count - preloadedWorldsNumber) & ~1));
 
-        first = last + preloadedWorldsNumber;
+        endWorld = startWorld + preloadedWorldsNumber;
 
-		// Loads worlds last to last + pool size - 1 into slots 0 onward.
-		for (int worldIndex = last, viewIndex = 0; worldIndex < first; worldIndex++, viewIndex++)
+		// Loads worlds startWorld to startWorld + pool size - 1 into slots 0 onward.
+		for (int worldIndex = startWorld, viewIndex = 0; worldIndex < endWorld; worldIndex++, viewIndex++)
 		{
 			worlds_Stream[viewIndex].associatedTo = worldIndex;
 			SetWorldUp(worlds_Stream[viewIndex].journeyWorld, worldIndex, worldsSpritesNames[worldIndex]);
