@@ -11,7 +11,7 @@ public class ChallengeManager : MonoBehaviour
 	/// Read at Start from the ChallengeCount resource, and it must be at least the level count.
 	/// Otherwise the draw in CreateLevels throws.
 	/// </summary>
-	private int c_challengeCount;
+	private int m_challengeCount;
 
 	[Header("Configuration")]
 	[SerializeField]
@@ -69,7 +69,7 @@ public class ChallengeManager : MonoBehaviour
 	{
 		TextAsset text = Resources.Load<TextAsset>("ChallengeCount");
 		// Throws if the resource text is not a plain integer.
-		c_challengeCount = Int32.Parse(text.text);
+		m_challengeCount = Int32.Parse(text.text);
 
 		m_button.gameObject.SetActive(false);
 		m_RightMenu.UpdateMenu();
@@ -177,8 +177,8 @@ public class ChallengeManager : MonoBehaviour
 			// Reminders are set for noon on the start day. If that time has passed or the
 			// challenge is complete, the reminder moves to the next week.
 			DateTime date = challenge.GetStartingDay().AddHours(12);
-			bool isCurrentChallenge = GameData.GetCurrentChallengeLevel(challenge.GetSeed()) == challenge.levelPositions.Length;
-			if (date < DateTime.Now || isCurrentChallenge)
+			bool isChallengeCompleted = GameData.GetCurrentChallengeLevel(challenge.GetSeed()) == challenge.levelPositions.Length;
+			if (date < DateTime.Now || isChallengeCompleted)
 			{
 				date += TimeSpan.FromDays(7);
 			}
@@ -448,15 +448,15 @@ public class ChallengeManager : MonoBehaviour
 		int challengeHash = CurrentChallenge.GetSeed();
 
 		// The same seed always draws the same distinct level numbers, from 0 up to but not
-		// including c_challengeCount.
-		int[] drawn = GetRandomWithoutDuplicate(challengeHash, c_challengeCount, CurrentChallenge.levelPositions.Length);
+		// including m_challengeCount.
+		int[] drawn = GetRandomWithoutDuplicate(challengeHash, m_challengeCount, CurrentChallenge.levelPositions.Length);
 
 		for (int i = 0; i < CurrentChallenge.levelPositions.Length; i++)
 		{
 			// The highest progress whose extra life was already collected. Waypoints after it
 			// still carry a life.
-			int challengeDrawn = GameData.GetMaxChallengeLevel(challengeHash);
-			bool extraLifeUnlocked = i > challengeDrawn;
+			int maxReachedLevel = GameData.GetMaxChallengeLevel(challengeHash);
+			bool extraLifeUnlocked = i > maxReachedLevel;
 
 			ChallengeLevel level = Instantiate(m_challengeLevelPrefab);
 			ChallengeLevel.ProgressState state = (i == CurrentLevel) ? ChallengeLevel.ProgressState.Unlocked :
