@@ -29,10 +29,10 @@ public class PlayerAvatarBubble : MonoBehaviour {
 
 	void Update() 
 	{
-		var playerIsOusideScreen = Camera.main.OrthoViewportRectInWorldUnits().Contains(transform.position + m_CanvasOffset);
+		var playerIsOnScreen = Camera.main.OrthoViewportRectInWorldUnits().Contains(transform.position + m_CanvasOffset);
 		
 		// Active while the offset point lies outside the camera's orthographic viewport rect.
-		m_IsActive.Set(playerIsOusideScreen == false);
+		m_IsActive.Set(playerIsOnScreen == false);
 		
 		if (m_IsActive.Current == true)
 		{

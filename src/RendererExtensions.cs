@@ -27,9 +27,9 @@ public static class RendererExtensions {
 
     public static bool Overlaps(this RectTransform rectTrans1, RectTransform rectTrans2)
     {
-        var corners1 = new Rect(rectTrans1.localPosition.x, rectTrans1.localPosition.y, rectTrans1.rect.width, rectTrans1.rect.height);
-        var corners2 = new Rect(rectTrans2.localPosition.x, rectTrans2.localPosition.y, rectTrans2.rect.width, rectTrans2.rect.height);
+        var rect1 = new Rect(rectTrans1.localPosition.x, rectTrans1.localPosition.y, rectTrans1.rect.width, rectTrans1.rect.height);
+        var rect2 = new Rect(rectTrans2.localPosition.x, rectTrans2.localPosition.y, rectTrans2.rect.width, rectTrans2.rect.height);
 
-        return corners1.Overlaps(corners2);
+        return rect1.Overlaps(rect2);
     }
 }

@@ -214,23 +214,22 @@ public class ShopManager : MonoBehaviour
                     {
                         if (packageCount < 2)
                         {
-                            bool isMet = false;
+                            bool anyConditionFailed = false;
                             if (tileData.Conditions != null)
                             {
                                 foreach (Condition condition in tileData.Conditions)
                                 {
                                     if (!condition.Check())
                                     {
-                                        // isMet is true when any condition fails, which skips the
-                                        // tile, so an offer is shown only when every condition
-                                        // passes.
-                                        isMet = true;
+                                        // Any failed condition skips the tile, so an offer is
+                                        // shown only when every condition passes.
+                                        anyConditionFailed = true;
                                         break;
                                     }
                                 }
                             }
 
-                            if (isMet)
+                            if (anyConditionFailed)
                             {
                                 continue;
                             }

@@ -133,7 +133,7 @@ public class StarChestView : Menu
             }
             
             // Tap to skip where the wait happens, this allows skipping with less taps.
-            yield return _async.StartCoroutine(WaitDurationOrUntilClick());
+            yield return _async.StartCoroutine(WaitUntilClick());
         }
 
         // Runs once after every card is revealed, so the charm collection is queued a single time.
@@ -152,10 +152,7 @@ public class StarChestView : Menu
         _starBar.HiddenButtons = false;
     }
 
-    /// <summary>
-    /// Waits only for a click; there is no time limit despite the name.
-    /// </summary>
-    private static IEnumerator WaitDurationOrUntilClick()
+    private static IEnumerator WaitUntilClick()
     {
         while (!Input.GetMouseButtonDown(0)) yield return null;
     }

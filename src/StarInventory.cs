@@ -50,9 +50,9 @@ public class StarInventory : IInitializable
     public bool HasNewHighScoreOnLevel()
     {
         // Reading the flag clears it, so each new high score is reported once.
-        bool temp = _newHighScore;
+        bool hadNewHighScore = _newHighScore;
         _newHighScore = false;
-        return temp;
+        return hadNewHighScore;
     }
 
     public void OpenChest()

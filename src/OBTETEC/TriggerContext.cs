@@ -131,11 +131,11 @@ namespace OBTETEC
 		/// </summary>
 		public IEnumerator FinalizeTrigger()
 		{
-			foreach (var finalizer in chainLinks)
+			foreach (var link in chainLinks)
 			{
 				if (debug)
 					UnityEngine.Debug.Log(" ===> chainlink ");
-				LevelManager.Instance.StartCoroutine(finalizer.Execute());
+				LevelManager.Instance.StartCoroutine(link.Execute());
 			}
 
 			if (lockCount > 0)
