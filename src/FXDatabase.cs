@@ -704,8 +704,8 @@ public class FXDatabase : MonoBehaviourSingleton<FXDatabase>
         
         // The spread block is created and at once destroyed, which plays its removal while the
         // catnip already shown stays in place.
-        Block spreadedCatnip = _Catnip.Space.TransformInto(BlockType.Catnip);
-        spreadedCatnip.Destroy();
+        Block replacedCatnip = _Catnip.Space.TransformInto(BlockType.Catnip);
+        replacedCatnip.Destroy();
     }
 
     #region -----FX utils-----―

@@ -1134,11 +1134,11 @@ public class LevelManager : MonoBehaviour
             {
                 int id = Random.Range(0, allNormalBlocks.Count);
 
-                var newBlock = allNormalBlocks[id].TransformInto(type);
+                var replacedBlock = allNormalBlocks[id].TransformInto(type);
                 allNormalBlocks.RemoveAt(id);
 
-				if (newBlock != null) {
-					m_GoalManager.Collect(newBlock);
+				if (replacedBlock != null) {
+					m_GoalManager.Collect(replacedBlock);
 				} 
             }
         }
@@ -1749,8 +1749,8 @@ public class LevelManager : MonoBehaviour
             else
             {
                 int id = Random.Range(0, boardMatch.Count);
-                var newBlock = boardMatch[id].Space.TransformInto(ItemDropManager.Instance.GetRandomMouseType());
-                m_GoalManager.Collect(newBlock);
+                var replacedBlock = boardMatch[id].Space.TransformInto(ItemDropManager.Instance.GetRandomMouseType());
+                m_GoalManager.Collect(replacedBlock);
                 // Each pre-boost takes a different block.
                 boardMatch.RemoveAt(id);
             }
@@ -1766,8 +1766,8 @@ public class LevelManager : MonoBehaviour
             else
             {
                 int id = Random.Range(0, boardMatch.Count);
-                Block newBlock = boardMatch[id].Space.TransformInto((BlockType.Dynamite));
-                m_GoalManager.Collect(newBlock);
+                Block replacedBlock = boardMatch[id].Space.TransformInto((BlockType.Dynamite));
+                m_GoalManager.Collect(replacedBlock);
 
                 boardMatch.RemoveAt(id);
             }
@@ -1794,15 +1794,15 @@ public class LevelManager : MonoBehaviour
                     // gives 12, and 22 gives 13.
                     BlockType defaultType = BlockType.YarnBall_Yellow + (defaultTypes[defaultBlockToSpawn] - BlockType.Yellow);
 
-                    Block newBlock = boardMatch[id].Space.TransformInto((defaultType));
-                    m_GoalManager.Collect(newBlock);
+                    Block replacedBlock = boardMatch[id].Space.TransformInto((defaultType));
+                    m_GoalManager.Collect(replacedBlock);
                 }
                 else
                 {
                     // Random.Range with ints excludes the upper bound, so this picks one of the
                     // six types starting at YarnBall_Yellow.
-                    Block newBlock = boardMatch[id].Space.TransformInto((BlockType.YarnBall_Yellow + Random.Range(0, 6)));
-                    m_GoalManager.Collect(newBlock);
+                    Block replacedBlock = boardMatch[id].Space.TransformInto((BlockType.YarnBall_Yellow + Random.Range(0, 6)));
+                    m_GoalManager.Collect(replacedBlock);
                 }
                 boardMatch.RemoveAt(id);
             }

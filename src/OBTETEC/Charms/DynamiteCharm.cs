@@ -47,9 +47,9 @@ namespace OBTETEC.Charms
             foreach (var keyValue in chainLink.finalActions)
             {
                 // The target is swapped for a dynamite power-up and the old block destroyed.
-                var newBlock = keyValue.Key.Space.TransformInto(BlockType.Dynamite);
-                _fxManager.Play(FX.powerupCreation, newBlock.transform.position);
-                newBlock.Destroy();
+                var oldBlock = keyValue.Key.Space.TransformInto(BlockType.Dynamite);
+                _fxManager.Play(FX.powerupCreation, oldBlock.transform.position);
+                oldBlock.Destroy();
             }
             yield break;
 

@@ -46,12 +46,12 @@ namespace OBTETEC.Charms
             foreach (var keyValue in chainLink.finalActions)
             {
                 // Each target becomes one of the two randomless power-ups at even odds.
-                bool isRandomless = Random.value > 0.5f;
-                var newBlock = keyValue.Key.Space.TransformInto(isRandomless ? BlockType.RandomlessStar : BlockType.RandomlessHeart);
-                _fxManager.Play(FX.powerupCreation, newBlock.transform.position);
+                bool isStar = Random.value > 0.5f;
+                var oldBlock = keyValue.Key.Space.TransformInto(isStar ? BlockType.RandomlessStar : BlockType.RandomlessHeart);
+                _fxManager.Play(FX.powerupCreation, oldBlock.transform.position);
                 // TransformInto returns the replaced block, which is destroyed after the new one
                 // is in place.
-                newBlock.Destroy();
+                oldBlock.Destroy();
             }
             yield break;
         }
