@@ -267,7 +267,7 @@ public class Elastic : MonoBehaviourSingleton<Elastic>
     /// <summary>
     /// The memory feature reports to the "funnel" path.
     /// </summary>
-    private const string c_memoryPath = "funnel";
+    private const string c_funnelPath = "funnel";
 
     public void OnFeatureStatusChanged(Feature feature, int status, int customID = -1)
     {
@@ -276,7 +276,7 @@ public class Elastic : MonoBehaviourSingleton<Elastic>
         if (GameData.GetFunnel(feature.ToString(), customID) < status)
         {
             JSONObject data = new JSONObject(JSONObject.Type.OBJECT);
-            JSONObject json = Base.CreateEvent(c_memoryPath, data);
+            JSONObject json = Base.CreateEvent(c_funnelPath, data);
             data.AddField("name", feature.ToString());
             data.AddField("status", status);
             if(customID >= 0)

@@ -285,7 +285,7 @@ public class FXDatabase : MonoBehaviourSingleton<FXDatabase>
 
         // Capacity is a sizing hint only; one trail is added per final action, and every entry is
         // returned to the pool after the spin.
-        List<PooledObject> yarnContext = new List<PooledObject>(chainLink.finalActions.Count*2);
+        List<PooledObject> trails = new List<PooledObject>(chainLink.finalActions.Count*2);
 
         FX trailFX = (FX) Enum.Parse(typeof(FX), "trail" + color);
         Coroutine coroutine = null;
@@ -293,7 +293,7 @@ public class FXDatabase : MonoBehaviourSingleton<FXDatabase>
         foreach (KeyValuePair<Block, EFinalAction> pair in chainLink.finalActions)
         {
             yield return new WaitForSeconds(trailFireRate);
-            coroutine = StartCoroutine(PlayTrailCoroutine(trailFX, chainLink.initiatorSpace.WorldPosition, pair.Key, yarnContext));
+            coroutine = StartCoroutine(PlayTrailCoroutine(trailFX, chainLink.initiatorSpace.WorldPosition, pair.Key, trails));
             i++;
         }
         // Only the last trail coroutine is awaited; since every trail waits the same trailDuration
@@ -308,9 +308,9 @@ public class FXDatabase : MonoBehaviourSingleton<FXDatabase>
 
         yarnFX.ReturnToPool();
 
-        for (var i1 = 0; i1 < yarnContext.Count; i1++)
+        for (var i1 = 0; i1 < trails.Count; i1++)
         {
-            yarnContext[i1].ReturnToPool();
+            trails[i1].ReturnToPool();
         }
 
         // The destroy effect names use lower-case colours, and orange reuses the pink explosion,
@@ -330,24 +330,24 @@ public class FXDatabase : MonoBehaviourSingleton<FXDatabase>
         CamShake();
     }
 
-    IEnumerator PlayTrailCoroutine(FX fxType, Vector3 yarnPos, Block pinnedBlockPos, List<PooledObject> yarnContext)
+    IEnumerator PlayTrailCoroutine(FX fxType, Vector3 yarnPos, Block pinnedBlock, List<PooledObject> trails)
     {
         PooledObject trail = _fxManager.Play(fxType, yarnPos);
-        yarnContext.Add(trail);
+        trails.Add(trail);
 
         TrailRenderer rend = trail.transform.GetChild(0).GetComponent<TrailRenderer>();
         rend.Clear();
         rend.sortingOrder = trailSortingOrder;
         rend.sortingLayerName = fxLayerName;
-        trail.transform.DOMove(pinnedBlockPos.transform.position, 0.3f);
+        trail.transform.DOMove(pinnedBlock.transform.position, 0.3f);
 
         yield return new WaitForSeconds(trailDuration);
         // The pinned block may be destroyed while the trail travels; Unity's overloaded null check
         // then skips the shake.
-        if (pinnedBlockPos != null)
+        if (pinnedBlock != null)
         {
-            Shake(pinnedBlockPos); 
-            pinnedBlockPos.RefreshSprite();
+            Shake(pinnedBlock); 
+            pinnedBlock.RefreshSprite();
         }
     }
 
@@ -599,10 +599,10 @@ public class FXDatabase : MonoBehaviourSingleton<FXDatabase>
     }
     public void HighlightPowerupFusions(Board board)
     {
-        List<Block> czar = board.FindBlocks(T => T.IsPowerUp() && !T.IsUnderCageEffect());
+        List<Block> powerups = board.FindBlocks(T => T.IsPowerUp() && !T.IsUnderCageEffect());
         List<BlockSpace> neigboords = new List<BlockSpace>();
 
-        foreach (var block in czar)
+        foreach (var block in powerups)
         {
             neigboords.Clear();
             block.Space.FindInNeighboors(ref neigboords, T => T.Content != null && T.Content.IsPowerUp() && !T.Content.IsUnderCageEffect());

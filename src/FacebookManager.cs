@@ -280,7 +280,7 @@ public class FacebookManager : MonoBehaviour
 		{
 			// All three read permissions must be granted. If any is missing, the login dialog is
 			// shown again.
-			int haveEnoughPermission = 0;
+			int grantedPermissionCount = 0;
 			if (!FB.IsLoggedIn)
 			{
 				var perms = new List<string>{"public_profile", "email", "user_friends"};
@@ -296,12 +296,12 @@ public class FacebookManager : MonoBehaviour
 					{
 						if(perm == "public_profile" || perm == "email" || perm == "user_friends")
 						{
-							haveEnoughPermission ++;
+							grantedPermissionCount ++;
 						}
 					}
 				}
 				
-				if (haveEnoughPermission < 3)
+				if (grantedPermissionCount < 3)
 				{
 					var perms = new List<string>{"public_profile", "email", "user_friends"};
 					FB.LogInWithReadPermissions(perms, HandleResult);	
@@ -424,9 +424,9 @@ public class FacebookManager : MonoBehaviour
 						foreach (KeyValuePair<string, object> entry in dictURI)
 						{
 							
-							Dictionary<string, object> dictUrili = (Dictionary<string, object>)entry.Value;
+							Dictionary<string, object> pictureData = (Dictionary<string, object>)entry.Value;
 							
-							foreach (KeyValuePair<string, object> innerEntry in dictUrili)
+							foreach (KeyValuePair<string, object> innerEntry in pictureData)
 							{
 								if (innerEntry.Key == "url")
 								{

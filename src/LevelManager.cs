@@ -234,8 +234,8 @@ public class LevelManager : MonoBehaviour
 
             if (GameLoop.State == GameState.Playing)
             { 
-                Vector3 s_WorldPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-                var localPos = gameField.InverseTransformPoint(s_WorldPos);
+                Vector3 worldPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+                var localPos = gameField.InverseTransformPoint(worldPos);
                 var coords = BlockSpace.LocalPosToBoardCoords(localPos);
 
                 BlockSpace space;

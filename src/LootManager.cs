@@ -133,8 +133,8 @@ public class LootManager
 
         if (eligibleCharms.Count > 0)
         {
-            var chosenCharm = UnityEngine.Random.Range(0, eligibleCharms.Count);
-            var charm = eligibleCharms[chosenCharm];
+            var chosenIndex = UnityEngine.Random.Range(0, eligibleCharms.Count);
+            var charm = eligibleCharms[chosenIndex];
             var reward = new CharmLoot();
             reward.InnerCharm = charm;
             reward.Count = count;

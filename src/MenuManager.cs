@@ -221,10 +221,10 @@ public class MenuManager : MonoBehaviourSingleton<MenuManager>
                     m_tempOverlayCanvas = null;
                 }
 
-                if(m_oldOverlayLocalPosZ != null)
+                if(m_oldOverlayLocalPos != null)
                 {
-                    overlayImage.transform.localPosition = m_oldOverlayLocalPosZ.Value;
-                    m_oldOverlayLocalPosZ = null;
+                    overlayImage.transform.localPosition = m_oldOverlayLocalPos.Value;
+                    m_oldOverlayLocalPos = null;
                 }
             }
 
@@ -383,9 +383,9 @@ public class MenuManager : MonoBehaviourSingleton<MenuManager>
     Canvas m_tempOverlayCanvas;
     GraphicRaycaster m_tempOverlayGraphicRaycaster;
     /// <summary>
-    /// Holds the whole previous local position, not only z, for the restore when the menu closes.
+    /// Holds the whole previous local position for the restore when the menu closes.
     /// </summary>
-    Vector3? m_oldOverlayLocalPosZ;
+    Vector3? m_oldOverlayLocalPos;
     public void OverrideOverlaySortingLayer(int layerID, float zpos)
     {
         Canvas overlayCanvas = overlayImage.GetComponent<Canvas>();
@@ -400,7 +400,7 @@ public class MenuManager : MonoBehaviourSingleton<MenuManager>
         overlayCanvas.sortingLayerID = layerID;
         
         var localPos = overlayImage.transform.localPosition;
-        m_oldOverlayLocalPosZ = localPos;
+        m_oldOverlayLocalPos = localPos;
         localPos.z = zpos;
         overlayImage.transform.localPosition = localPos;
     }

@@ -95,10 +95,10 @@ public class NotificationManager : MonoBehaviour
         UTNotifications.Manager.Instance.ScheduleNotification(_TriggerInSeconds, _Title, _Text, _ID, (IDictionary<string, string>)null, "profil", -1);
     }
 
-    static private void ScheduleNotification(DateTime _TriggerInSeconds, string _Title, string _Text, int _ID)
+    static private void ScheduleNotification(DateTime _TriggerDate, string _Title, string _Text, int _ID)
     {
 
-        UTNotifications.Manager.Instance.ScheduleNotification(_TriggerInSeconds, _Title, _Text, _ID, (IDictionary<string, string>)null, "profil", -1);
+        UTNotifications.Manager.Instance.ScheduleNotification(_TriggerDate, _Title, _Text, _ID, (IDictionary<string, string>)null, "profil", -1);
     }
 
     public static void CancelNotification (ENotificationID _ID)

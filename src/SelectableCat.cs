@@ -70,7 +70,7 @@ public class SelectableCat : MonoBehaviour
     /// <summary>
     /// Same as above for premium skins, keyed by premium cat type.
     /// </summary>
-    static Dictionary<int, int> m_RandomPremiumCushionIndex = new Dictionary<int, int>();
+    static Dictionary<int, int> m_PremiumCushionIndex = new Dictionary<int, int>();
     [SerializeField]
     public GameObject m_TutoPos;
 
@@ -264,9 +264,9 @@ public class SelectableCat : MonoBehaviour
 
         if (m_SkinType == SkinType.Premium)
         {
-            if (!m_RandomPremiumCushionIndex.ContainsKey(GetCatItemSetIndex()))
-                m_RandomPremiumCushionIndex.Add(GetCatItemSetIndex(), CatSelector.GetPremiumPillowIndex(m_PremiumCat.GetPillowName()));
-            m_Pillow.sprite = CatSelector.GetPremiumPillow(m_RandomPremiumCushionIndex[GetCatItemSetIndex()]);
+            if (!m_PremiumCushionIndex.ContainsKey(GetCatItemSetIndex()))
+                m_PremiumCushionIndex.Add(GetCatItemSetIndex(), CatSelector.GetPremiumPillowIndex(m_PremiumCat.GetPillowName()));
+            m_Pillow.sprite = CatSelector.GetPremiumPillow(m_PremiumCushionIndex[GetCatItemSetIndex()]);
             m_PillowShadow.sprite = CatSelector.GetPillowShadow(m_Pillow.sprite);
         }
         else

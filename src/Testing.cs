@@ -650,11 +650,11 @@ public class Board
     {
         // Caps reshuffles at 1000 rounds; after that the game is declared over rather than looping
         // without end.
-        int maxShuffleLimit = 1000;
+        int remainingShuffles = 1000;
 
         do
         {
-            maxShuffleLimit--;
+            remainingShuffles--;
             List<Coroutine> coroutines = new List<Coroutine>();
 
             // Picks random pairs as many times as there are blocks; a pair can be the same block
@@ -670,7 +670,7 @@ public class Board
                 coroutines.Add(LevelManager.Instance.StartCoroutine(Swap(block01, block02, OnSwapFinish)));
             }
 
-            if (maxShuffleLimit <= 0)
+            if (remainingShuffles <= 0)
             {
                 Debug.Log("Game over 3");
                 GameLoop.State = GameState.GameOver;

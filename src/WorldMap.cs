@@ -139,22 +139,22 @@ public class WorldMap : MonoBehaviour {
         // The target is already loaded: scroll by that chunk's y so it lands on the viewport
         // centre.
         if (initialChunkIndex >= m_Chunks.First.Value.Index && initialChunkIndex <= m_Chunks.Last.Value.Index) {
-            var fst = m_Chunks.First;
+            var node = m_Chunks.First;
             // Indices are contiguous and the target lies within range, so this loop reaches the
             // target before running off the end of the list.
-            while (fst.Value.Index < initialChunkIndex) {
-                fst = fst.Next;
+            while (node.Value.Index < initialChunkIndex) {
+                node = node.Next;
             }
-            Scroll(fst.Value.GameObj.transform.position.y);
-            return fst.Value.GameObj.transform.position.y;
+            Scroll(node.Value.GameObj.transform.position.y);
+            return node.Value.GameObj.transform.position.y;
         } else {
             // The target is not loaded. Shift everything so the target's position becomes the
             // origin, then rebuild the chunk list from the target alone.
             float delta = m_World.GetChunksDistance(m_Chunks.First.Value.Index, initialChunkIndex);
-            float newWolrdMapPos = m_Chunks.First.Value.GameObj.transform.position.y + delta;
+            float shift = m_Chunks.First.Value.GameObj.transform.position.y + delta;
 
             for(int i = 0; i < transform.childCount; i++) {
-                transform.GetChild(i).position += Vector3.up * -newWolrdMapPos;
+                transform.GetChild(i).position += Vector3.up * -shift;
             }
             
             foreach (var chunk in m_Chunks) {
@@ -170,7 +170,7 @@ public class WorldMap : MonoBehaviour {
             LoadInitialChunk(initialChunkIndex);
 
             // Returns how far the map moved, measured in the same direction as a Scroll delta.
-            return newWolrdMapPos;
+            return shift;
         }
     }
 

@@ -96,9 +96,9 @@ namespace OBTETEC
 
             StopAllCoroutines();
 
-            StartCoroutine(Corout(coinCount, i_CoinsDisplayModifier.transform.Find("id:frame")));
+            StartCoroutine(FlyCoinsToAnchor(coinCount, i_CoinsDisplayModifier.transform.Find("id:frame")));
         }
-        IEnumerator Corout(int coinCount, Transform targetFrame)
+        IEnumerator FlyCoinsToAnchor(int coinCount, Transform targetFrame)
         {
             int coinsCount = coinCount;
 

@@ -101,10 +101,10 @@ namespace OBTETEC
                 m_Count = 0;
                 UnityEngine.Transform RulesUIItem = LevelManager.Instance.FrameObjectives.transform.Find(m_Goal.ToString());
                 RulesUIItem.Find("Complete Mark").gameObject.SetActive(true);
-                UnityEngine.UI.Text M_Text = RulesUIItem.GetComponentInChildren<UnityEngine.UI.Text>();
-                if (M_Text != null)
+                UnityEngine.UI.Text countText = RulesUIItem.GetComponentInChildren<UnityEngine.UI.Text>();
+                if (countText != null)
                 {
-                    M_Text.gameObject.SetActive(false);
+                    countText.gameObject.SetActive(false);
                 }
             }
 

@@ -406,13 +406,13 @@ namespace OBTETEC
             }
             // The default list must be non-empty here; reading its last entry would throw
             // otherwise.
-            int totalWeight1 = dropWeights[dropWeights.Count - 1];
-            int weight1 = UnityEngine.Random.Range(0, totalWeight1 + 1);
-            int weightIndex1 = FindIndex(dropWeights, weight1, 0, dropWeights.Count - 1);
+            int defaultTotalWeight = dropWeights[dropWeights.Count - 1];
+            int defaultRoll = UnityEngine.Random.Range(0, defaultTotalWeight + 1);
+            int defaultIndex = FindIndex(dropWeights, defaultRoll, 0, dropWeights.Count - 1);
             if( m_Debug) {
-                Debug.Log("Got: " + m_BlockGroupForDrop.Elements[weightIndex1].Type);
+                Debug.Log("Got: " + m_BlockGroupForDrop.Elements[defaultIndex].Type);
             }
-            return m_BlockGroupForDrop.Elements[weightIndex1].Type;
+            return m_BlockGroupForDrop.Elements[defaultIndex].Type;
 
         }
 
@@ -428,14 +428,14 @@ namespace OBTETEC
             int randomRange = UnityEngine.Random.Range(0, maxMouseScore);
             if (randomRange > m_MouseVerticalScore)
             {
-                NewMethod(BlockType.MouseVertical);
+                TrackMouseStreak(BlockType.MouseVertical);
 
                 m_MouseVerticalScore = Mathf.Clamp(m_MouseVerticalScore + increment, 0, maxMouseScore);
                 return BlockType.MouseVertical;
             }
             else
             {
-                NewMethod(BlockType.Mouse);
+                TrackMouseStreak(BlockType.Mouse);
 
                 m_MouseVerticalScore = Mathf.Clamp(m_MouseVerticalScore - increment, 0, maxMouseScore);
                 return BlockType.Mouse;
@@ -448,7 +448,7 @@ namespace OBTETEC
         /// Tracks per-type totals and the longest streak. The first pick starts a streak of 1, the
         /// same type again extends it, and a change of type resets it to 0.
         /// </summary>
-        private void NewMethod(BlockType mouseType)
+        private void TrackMouseStreak(BlockType mouseType)
         {
             if (currentMouseStreak == 0)
             {

@@ -84,7 +84,7 @@ namespace OBTETEC
 
 			//Try to get a random block in the top row if we can't we get a random block anywhere.
 			List<Block> blocksToTest = m_AvailableBlock.ToList();
-			Block randomBlock = TryGetRandomBlocks(blocksToTest);
+			Block randomBlock = TryGetRandomBlock(blocksToTest);
 			blocksToTest.Remove(randomBlock);
 			bool blockRemoved = false;
 			//Test if the block have any ActiveNormalBlock around.
@@ -102,7 +102,7 @@ namespace OBTETEC
 				}
 				
 				if (blockRemoved) break;
-				randomBlock = TryGetRandomBlocks(blocksToTest);
+				randomBlock = TryGetRandomBlock(blocksToTest);
 				blocksToTest.Remove(randomBlock);
 			}
 			// Iterates over a copy because luggage may leave the list while processing.
@@ -119,7 +119,7 @@ namespace OBTETEC
 			yield return LevelManager.Instance.StartCoroutine(WaitAndUnlockInput());
 		}
 
-		Block TryGetRandomBlocks(List<Block> _AvailableBlock)
+		Block TryGetRandomBlock(List<Block> _AvailableBlock)
 		{
 			List<Block> blocks = _AvailableBlock.FindAll((b) =>
 			{ return b.Space.Row == 0 && NormalBlock.IsNormalBlock(b.BlockType); });

@@ -85,10 +85,10 @@ namespace OBTETEC {
         }
         int GetRandomEligibleLevelIndex(DateTime day) {
             int lastLevelOpen = GameData.GetLastUnlockedLevelUnclamped() - 1;
-            var racecar = Enumerable.Range(0, lastLevelOpen);
-            var garage = racecar.Where(i => { return GameData.GetStars(i + 1) < 3; });
+            var openLevelIndices = Enumerable.Range(0, lastLevelOpen);
+            var imperfectLevelIndices = openLevelIndices.Where(i => { return GameData.GetStars(i + 1) < 3; });
             var rand = new System.Random(Utils.GetHashFromTicks(day.Ticks));
-            return garage.ElementAt(rand.Next(0, garage.Count()));
+            return imperfectLevelIndices.ElementAt(rand.Next(0, imperfectLevelIndices.Count()));
         }
 
         void HandleQuestOnClickStart() {

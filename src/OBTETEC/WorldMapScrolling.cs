@@ -17,7 +17,7 @@ namespace OBTETEC
 
         WorldMap m_WorldMap;
         Vector2 m_PrevPosition;
-        Vector2 m_FirstV;
+        Vector2 m_TouchStartPosition;
         float m_DeltaV;
         bool m_Touched;
 
@@ -76,7 +76,7 @@ namespace OBTETEC
                 m_Touched     = false;
                 m_DeltaV      = 0.0f;
                 m_PrevPosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-                m_FirstV       = m_PrevPosition;
+                m_TouchStartPosition       = m_PrevPosition;
 
                 SetIsScrolling(false);
             }
@@ -90,7 +90,7 @@ namespace OBTETEC
                         case TouchPhase.Began:
                             {
                                 m_DeltaV = 0.0f;
-                                m_PrevPosition = m_FirstV = Camera.main.ScreenToWorldPoint(t.position);
+                                m_PrevPosition = m_TouchStartPosition = Camera.main.ScreenToWorldPoint(t.position);
 
                                 // Users touches while already Scrolling means we stop Scrolling
                                 if(null != m_CurrentSmoothScroll)
@@ -111,7 +111,7 @@ namespace OBTETEC
 
                                 // Scrolling begins only after the finger moves more than 0.5 units
                                 // from the touch start, leaving room for taps on waypoints.
-                                if (Vector3.Distance(touchPos, m_FirstV) > 0.5f)
+                                if (Vector3.Distance(touchPos, m_TouchStartPosition) > 0.5f)
                                 {
                                     m_Touched = true;
                                     SetIsScrolling(true);
@@ -143,7 +143,7 @@ namespace OBTETEC
                 m_Touched      = false;
                 m_DeltaV       = 0.0f;
                 m_PrevPosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-                m_FirstV       = m_PrevPosition;
+                m_TouchStartPosition       = m_PrevPosition;
 
                 SetIsScrolling(false);
             }
@@ -152,7 +152,7 @@ namespace OBTETEC
                 if (Input.GetMouseButtonDown(0))
                 {
                     m_DeltaV = 0.0f;
-                    m_PrevPosition = m_FirstV = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+                    m_PrevPosition = m_TouchStartPosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
 
                     // Users touches while already Scrolling means we stop Scrolling
                     if (null != m_CurrentSmoothScroll)
@@ -167,7 +167,7 @@ namespace OBTETEC
                     m_PrevPosition = mousePos;
 
                     // The mouse threshold is 0.05, a tenth of the touch threshold.
-                    if (Vector3.Distance(mousePos, m_FirstV) > 0.05f)
+                    if (Vector3.Distance(mousePos, m_TouchStartPosition) > 0.05f)
                     {
                         m_Touched = true;
                         SetIsScrolling(true);

@@ -88,7 +88,7 @@ namespace OBTETEC.ConditionManagers
 			NetworkManager.dataManager.OnDataSynched += UpdateAll;
 			// Status is refreshed once a minute in real time, which also covers the day rollover
 			// and expiring periods.
-			UpdateEverySecCrt = Behaviour.StartCoroutine(UpdateEveryMinuteCoroutine());
+			UpdateEveryMinuteCrt = Behaviour.StartCoroutine(UpdateEveryMinuteCoroutine());
 
 		}
 
@@ -96,10 +96,10 @@ namespace OBTETEC.ConditionManagers
 		{
 			QuestManager.OnQuestComplete -= HandleQuestCompleteOrStartDayUpdate;
 			NetworkManager.dataManager.OnDataSynched -= UpdateAll;
-			Behaviour.StopCoroutine(UpdateEverySecCrt);
+			Behaviour.StopCoroutine(UpdateEveryMinuteCrt);
 		}
 
-		Coroutine UpdateEverySecCrt;
+		Coroutine UpdateEveryMinuteCrt;
 		MonoBehaviour Behaviour;
 
 		public ICondition MakeQuestNotCompletedTodayCondition(IQuest quest)
