@@ -114,10 +114,10 @@ public class AppsFlyerManager : MonoBehaviourSingleton<AppsFlyerManager>
     }
     public void SendIngameItemPurchase(string itemName, int itemCost)
     {
-        Dictionary<string, string> facebook = new Dictionary<string, string>();
-        facebook.Add("name", itemName);
-        facebook.Add("price", "" + itemCost);
-        InternalSendEvent("ingame_item_purchase", facebook, false);
+        Dictionary<string, string> itemPurchase = new Dictionary<string, string>();
+        itemPurchase.Add("name", itemName);
+        itemPurchase.Add("price", "" + itemCost);
+        InternalSendEvent("ingame_item_purchase", itemPurchase, false);
     }
     public void SendBoosterUse(string boosterName, int currentLevel)
     {

@@ -80,11 +80,11 @@ public class Elastic : MonoBehaviourSingleton<Elastic>
                 // via "level_complete_id".
                 MonoBehaviourSingleton<Elastic>.Instance.Base.AddChild(c_boosterUsedPath, levelCompleteJson, boostJson, "level_complete_id");
             }
-            foreach (var objectivesLeft in objectivesLeft)
+            foreach (var objectiveLeft in objectivesLeft)
             {
                 JSONObject objectiveJson = new JSONObject(JSONObject.Type.OBJECT);
-                objectiveJson.AddField("name", objectivesLeft.Key);
-                objectiveJson.AddField("ratio", objectivesLeft.Value);
+                objectiveJson.AddField("name", objectiveLeft.Key);
+                objectiveJson.AddField("ratio", objectiveLeft.Value);
                 MonoBehaviourSingleton<Elastic>.Instance.Base.AddChild(c_objectiveLeftPath, levelCompleteJson, objectiveJson, "level_complete_id");
             }
             return levelCompleteJson.ToString();

@@ -432,11 +432,11 @@ public class FacebookManager : MonoBehaviour
 								{
 									// Only friends already in Friends get a picture, and other IDs
 									// in the response are skipped.
-									FriendData Friend = Friends.Find(bk => bk.FacebookID == friendID);
+									FriendData friend = Friends.Find(f => f.FacebookID == friendID);
                                 
-									if (Friend != null)
+									if (friend != null)
 									{
-										GetPictureByURL(innerEntry.Value.ToString(), Friend);
+										GetPictureByURL(innerEntry.Value.ToString(), friend);
 									}
 								}
 							}

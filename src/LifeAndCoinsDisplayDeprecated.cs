@@ -75,29 +75,29 @@ public class LifeAndCoinsDisplayDeprecated : MonoBehaviour
         // Removing by handle lets callers release their entry in any order; the display then
         // follows whatever Get returns.
         livesSortingLayer.Remove(handle);
-        var oldOrderVal = livesSortingLayer.Get();
+        var remainingLayer = livesSortingLayer.Get();
         // The display stays active only if the remaining value is not null.
-        m_lifeDisplay.gameObject.SetActive(oldOrderVal.HasValue);
-        if (oldOrderVal.HasValue) {
-            m_lifeDisplay.sortingLayerID = oldOrderVal.Value;
+        m_lifeDisplay.gameObject.SetActive(remainingLayer.HasValue);
+        if (remainingLayer.HasValue) {
+            m_lifeDisplay.sortingLayerID = remainingLayer.Value;
         }
     }
 
     public void ResetCoinsActive(object handle) {
         coinsSortingLayer.Remove(handle);
-        var oldOrderVal = coinsSortingLayer.Get();
-        m_coinsDisplay.gameObject.SetActive(oldOrderVal.HasValue);
-        if (oldOrderVal.HasValue) {
-            m_coinsDisplay.sortingLayerID = oldOrderVal.Value;
+        var remainingLayer = coinsSortingLayer.Get();
+        m_coinsDisplay.gameObject.SetActive(remainingLayer.HasValue);
+        if (remainingLayer.HasValue) {
+            m_coinsDisplay.sortingLayerID = remainingLayer.Value;
         }
     }
 
     public void ResetStarChestActive(object handle) {
         starChestSortingLayer.Remove(handle);
-        var oldOrderVal = starChestSortingLayer.Get();
-        m_starChestDisplay.gameObject.SetActive(oldOrderVal.HasValue);
-        if (oldOrderVal.HasValue) {
-            m_starChestDisplay.sortingLayerID = oldOrderVal.Value;
+        var remainingLayer = starChestSortingLayer.Get();
+        m_starChestDisplay.gameObject.SetActive(remainingLayer.HasValue);
+        if (remainingLayer.HasValue) {
+            m_starChestDisplay.sortingLayerID = remainingLayer.Value;
         }
     }
 

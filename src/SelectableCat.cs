@@ -423,10 +423,10 @@ public class SelectableCat : MonoBehaviour
 
     void AdjustPosition()
     {
-        int skinIndex = GetCatIndex();
+        int catIndex = GetCatIndex();
         // The carousel angle of this slot: each index adds 0.5 radians, offset by the container's
         // x scroll.
-        float t = CatSelector.m_CatContainer.transform.position.x + 0.5f * (skinIndex + 1);
+        float t = CatSelector.m_CatContainer.transform.position.x + 0.5f * (catIndex + 1);
 
         Vector3 anchor = new Vector3(Mathf.Sin(t), 0, Mathf.Cos(t)) * (CatSelector.GetTravelDist() * 0.5f);
         Vector3 pos = transform.position;
@@ -606,10 +606,10 @@ public class SelectableCat : MonoBehaviour
     void Petting(Touch _Touch)
     {
         // Calcul value
-        Vector2 touchPos = _Touch.deltaPosition;
+        Vector2 touchDelta = _Touch.deltaPosition;
         // Almost no finger movement drains the gauge by 0.5 per second; movement fills it, capped
         // at 0.5 per second.
-        if (touchPos.magnitude < 0.5f)
+        if (touchDelta.magnitude < 0.5f)
             m_PettingGauge -= Time.deltaTime * 0.5f;
 
         m_PettingGauge += Mathf.Clamp(_Touch.deltaPosition.magnitude * 0.001f, 0f, Time.deltaTime * 0.5f);
@@ -626,15 +626,15 @@ public class SelectableCat : MonoBehaviour
 
         if (Input.touchPressureSupported)
         {
-            var main = m_TrailParticle.transform.GetChild(0).GetChild(0).GetComponent<ParticleSystem>();
-            var emission = main.emission;
+            var trailParticles = m_TrailParticle.transform.GetChild(0).GetChild(0).GetComponent<ParticleSystem>();
+            var emission = trailParticles.emission;
             var rate = emission.rateOverDistance;
             // Heart and trail emission grow with finger pressure, so the FX prefab's child layout
             // must stay as shown.
             rate.constantMax = _Touch.pressure * 2f;
             emission.rateOverDistance = rate;
 
-            var heart = main.transform.GetChild(0).GetComponent<ParticleSystem>();
+            var heart = trailParticles.transform.GetChild(0).GetComponent<ParticleSystem>();
             var emissionHeart = heart.emission;
             var rateHeart = emissionHeart.rateOverDistance;
             rateHeart.constantMax = _Touch.pressure * 2f;

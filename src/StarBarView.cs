@@ -93,8 +93,8 @@ public class StarBarView : MonoBehaviour, IPointerClickHandler
         if (newlyAddedStars > 0)
         {
             // The starting display value is the total minus the stars about to fly in.
-            var number = _starInventory.GetCurrentStarsUnclamped() - newlyAddedStars;
-            return StartCoroutine(MakeStarsFly(number, newlyAddedStars, _starInventory.GetMaxStars(), waitUntilMenusAreClosed));
+            var previousNumber = _starInventory.GetCurrentStarsUnclamped() - newlyAddedStars;
+            return StartCoroutine(MakeStarsFly(previousNumber, newlyAddedStars, _starInventory.GetMaxStars(), waitUntilMenusAreClosed));
         }
         else
         {
@@ -207,11 +207,11 @@ public class StarBarView : MonoBehaviour, IPointerClickHandler
         ProgressBar.DOFillAmount(numberToDisplay / (float)maxNumber, 0.1f);
         ProgressText.text = numberToDisplay + "/" + (maxNumber);
 
-        bool animate = numberToDisplay >= maxNumber;
+        bool isFull = numberToDisplay >= maxNumber;
 
         // The open button being active marks the bar as already full, so the grow animation runs
         // only on the transition.
-        if (animate && !OpenButton.gameObject.activeInHierarchy)
+        if (isFull && !OpenButton.gameObject.activeInHierarchy)
         {
             OpenButton.transform.localScale = Vector3.zero;
             OpenButton.transform.DOScale(1, 0.2f);
@@ -219,15 +219,15 @@ public class StarBarView : MonoBehaviour, IPointerClickHandler
             ChestImage.transform.DOScale(1.5f, 0.2f);
             GlowFX.SetActive(true);
         }
-        else if (!animate && OpenButton.gameObject.activeInHierarchy)
+        else if (!isFull && OpenButton.gameObject.activeInHierarchy)
         {
             ChestImage.transform.localScale = Vector3.one;
             GlowFX.SetActive(false);
         }
 
-        BuyButton.gameObject.SetActive(!_hiddenButtons && !animate);
-        OpenButton.gameObject.SetActive(_hiddenButtons ? false : animate);
-        ProgressText.enabled = !animate;
+        BuyButton.gameObject.SetActive(!_hiddenButtons && !isFull);
+        OpenButton.gameObject.SetActive(_hiddenButtons ? false : isFull);
+        ProgressText.enabled = !isFull;
     }
 
     public void OnPointerClick(PointerEventData eventData)

@@ -69,9 +69,9 @@ public class CartBlock : MovingBlock {
     /// </summary>
     protected override void EffectivelyMove(Block _Neighbour) {
         if (_Neighbour == null) {
-            PooledObject cart = MonoBehaviourSingleton<FXManagerSingletonAdapter>.Instance.FXManager.Play(FX.cartMove, transform.position);
-            cart.transform.SetParent(transform, true);
-            CorrectFxScale(cart.transform);
+            PooledObject moveFx = MonoBehaviourSingleton<FXManagerSingletonAdapter>.Instance.FXManager.Play(FX.cartMove, transform.position);
+            moveFx.transform.SetParent(transform, true);
+            CorrectFxScale(moveFx.transform);
             MakeFallTo(goRight ? Space.Right : Space.Left, false);
         }
     }

@@ -77,13 +77,13 @@ namespace OBTETEC
             // For example 2 collect goals and 1 toy goal give indices 0, 1 and 2.
             m_Handlers.Clear();
             int index = 0;
-            foreach (var CollectGoal in _Level.CollectGoals)
+            foreach (var goal in _Level.CollectGoals)
             {
-                m_Handlers.Add(new CollectGoalHandler(CollectGoal.Key, CollectGoal.Value, this, index++));
+                m_Handlers.Add(new CollectGoalHandler(goal.Key, goal.Value, this, index++));
             }
-            foreach (var ToyGoal in _Level.ToyGoals)
+            foreach (var goal in _Level.ToyGoals)
             {
-                m_Handlers.Add(new ToyGoalHandler(ToyGoal.Key, ToyGoal.Value, this, index++));
+                m_Handlers.Add(new ToyGoalHandler(goal.Key, goal.Value, this, index++));
             }
         }
 

@@ -69,11 +69,11 @@ namespace OBTETEC.Charms
             if(reachQuotaWithNonObjectives && blocks.Count < numberOfBlocks)
             {
                 int remaining = numberOfBlocks - blocks.Count;
-                var nonNormalBlocks = board
+                var swappableBlocks = board
                     .GetAllBlocks()
                     .FindAll(b => b.CanBeAffectedBySwap()).Shuffle();
-                var nonNormalNonCaged = nonNormalBlocks.Take(remaining);
-                foreach(var block in nonNormalNonCaged)
+                var toAdd = swappableBlocks.Take(remaining);
+                foreach(var block in toAdd)
                     blocks.Add(block);
             }
 
