@@ -69,7 +69,7 @@ public class CatSelectorTuto : MonoBehaviour
 		
 		// Waits for the selection lock to turn on and then off again, so a selection only counts
 		// once it has fully finished.
-		yield return new WaitUntil(() => { bool b = true; return MonoBehaviourSingleton<MenuManager>.Instance.GetMenu<CatSelectorMenu>().m_SelectionLocked == b; });
+		yield return new WaitUntil(() => MonoBehaviourSingleton<MenuManager>.Instance.GetMenu<CatSelectorMenu>().m_SelectionLocked);
 		yield return new WaitUntil(() => { return !MonoBehaviourSingleton<MenuManager>.Instance.GetMenu<CatSelectorMenu>().m_SelectionLocked;  });
 
 		_Cat.transform.position -= Vector3.back * 5;

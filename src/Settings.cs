@@ -77,14 +77,12 @@ public class Settings : Menu
     #region Public Methods
     public void ToggleSound()
     {
-        bool enabled = UpdateButton(m_SoundButton);
-        SoundEnabled = enabled;
+        SoundEnabled = UpdateButton(m_SoundButton);
     }
 
     public void ToggleMusic()
     {
-        bool enabled = UpdateButton(m_MusicButton);
-        MusicEnabled = enabled;
+        MusicEnabled = UpdateButton(m_MusicButton);
     }
 
     public void ToggleNotifications()
@@ -101,8 +99,7 @@ public class Settings : Menu
         // state.
         _Cross.SetActive(!_Cross.activeSelf);
 
-        bool _Active = !_Cross.activeSelf;
-        return _Active;
+        return !_Cross.activeSelf;
     }
 
     public bool SoundEnabled

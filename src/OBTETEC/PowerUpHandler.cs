@@ -81,8 +81,7 @@ namespace OBTETEC {
             if(_CanBeComplex) {
                 var neighboors = new List<BlockSpace>();
                 _Target.Space.FindInNeighboors(ref neighboors, (BlockSpace T) => {
-                   var isValidToTouch = true;
-                   return T.Content != null && T.Content.IsPowerUp() && T.Content.IsValidToTouch() == isValidToTouch;
+                   return T.Content != null && T.Content.IsPowerUp() && T.Content.IsValidToTouch();
                });
                 // Count > 1 is required, so a single neighbour does not start a combo.
                 if (neighboors.Count > 1) {
@@ -380,8 +379,7 @@ namespace OBTETEC {
 
             TriggerChainLink link;
             if (_Context.OutputTrigger == null) {
-                var contextType = ETriggerContext.PowerUp;
-                _Context.OutputTrigger = new TriggerContext(contextType, blocks);
+                _Context.OutputTrigger = new TriggerContext(ETriggerContext.PowerUp, blocks);
                 link = _Context.OutputTrigger.chainLinks[0];
             } else {
                 link = _Context.OutputTrigger.AddChainLink(blocks);
