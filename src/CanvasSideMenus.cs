@@ -45,13 +45,13 @@ public class CanvasSideMenus : MonoBehaviour
         foreach(Transform tab in tabsRoot)
         {
             // Copied per loop pass so each closure keeps its own tab index.
-            var temp = i;
+            var tabIndex = i;
 
             AddEventTriggerListener
             (
                 tab.GetComponentInChildren<EventTrigger>(true),
                 EventTriggerType.PointerClick,
-                eventData => OpenMenu(temp)
+                eventData => OpenMenu(tabIndex)
             );
 
             i++;

@@ -82,8 +82,8 @@ public partial class DailyReward : MonoBehaviour
 			
 			// The scroll centres one item past today's, clamped to the last index; with seven
 			// items, index 6 stays at 6.
-			int showReward = Mathf.Clamp(todayRewardItemId + 1, 0, items.Count-1); 
-			CenterToItem(GetTodayRewardItemRectTransform(items, showReward));
+			int shownItemIndex = Mathf.Clamp(todayRewardItemId + 1, 0, items.Count-1); 
+			CenterToItem(GetTodayRewardItemRectTransform(items, shownItemIndex));
 
 			if((todayAction & TodayAction.GiveReward) == TodayAction.GiveReward)
 				return items[todayRewardItemId];

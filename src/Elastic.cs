@@ -250,8 +250,8 @@ public class Elastic : MonoBehaviourSingleton<Elastic>
     public void OnVideoAdCard(RewardedAdsType source, VideoAdCard.CardSpawner spawner, int customId)
     {
         // customId below 0 means none, e.g. "X_Y" instead of "X_Y_3".
-        string cs = source.ToString() + "_" + spawner.ToString() + (customId < 0 ? string.Empty : "_" + customId);
-        OnAdWatched(cs);
+        string adSource = source.ToString() + "_" + spawner.ToString() + (customId < 0 ? string.Empty : "_" + customId);
+        OnAdWatched(adSource);
     }
 
     public void OnAdWatched(string source)

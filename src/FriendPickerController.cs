@@ -103,9 +103,9 @@ public class FriendPickerController : IInitializable
 
         // Only the child whose name matches the skin's ButtonName stays visible; if none matches,
         // the button shows no label.
-        foreach (Transform children in _view.SubmitButton.transform)
+        foreach (Transform child in _view.SubmitButton.transform)
         {
-            children.gameObject.SetActive(children.name == config.ButtonName);
+            child.gameObject.SetActive(child.name == config.ButtonName);
         }
 
         _friends.Collection.Clear();

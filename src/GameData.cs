@@ -391,13 +391,13 @@ public static class GameData
     public static int GetUnlockedWorldCount()
     {
         // Converts the next playable level to the last completed one before looking up its chunk.
-        int lastUnlockedLevel = GetLastUnlockedLevelClamped() - 1;
-        int curChunk = InitScript.Instance.WorldData.GetChunkIndexForLevel(lastUnlockedLevel);
+        int lastCompletedLevel = GetLastUnlockedLevelClamped() - 1;
+        int curChunk = InitScript.Instance.WorldData.GetChunkIndexForLevel(lastCompletedLevel);
         int goldLevelOfChunk = InitScript.Instance.WorldData.GetGoldLevelIndex(curChunk);
 
         // A chunk counts as unlocked only once its gold level has been reached; until then the
         // current chunk index itself is the count of fully unlocked worlds.
-        if(lastUnlockedLevel < goldLevelOfChunk)
+        if(lastCompletedLevel < goldLevelOfChunk)
         {
             return curChunk;
         }
@@ -904,10 +904,10 @@ public static class GameData
     {
         // The stored hash defaults to the requested one, so before any challenge is saved the
         // lookup falls through to the level key and returns its default of 0.
-        int ch = PlayerPrefs.GetInt(c_ChallengeHash, challengeHash);
+        int storedHash = PlayerPrefs.GetInt(c_ChallengeHash, challengeHash);
         // Only one challenge is stored at a time; asking about any other hash returns 0 instead of
         // that challenge's progress.
-        if (challengeHash != ch)
+        if (challengeHash != storedHash)
         {
             return 0;
         }

@@ -126,20 +126,20 @@ public class LeadboardManager : MonoBehaviourSingleton<LeadboardManager>
         // descending order, and renumbered from 0.
         if (MenuManager.Instance.IsOpen<MenuComplete>())
         {
-            // override saved player score with the actual score since we can't update gloabl leadboard after each level (and if we are here, it means we won abd finished the current level)
-            foreach (LeadboardPlayerData leadboard in playerDatas)
+            // override saved player score with the actual score since we can't update gloabl entry after each level (and if we are here, it means we won abd finished the current level)
+            foreach (LeadboardPlayerData entry in playerDatas)
             {
-                if (NetworkManager.Instance.IsYou(leadboard.userID) && LevelManager.Instance.ScoreManager.CurrentScore > leadboard.score)
+                if (NetworkManager.Instance.IsYou(entry.userID) && LevelManager.Instance.ScoreManager.CurrentScore > entry.score)
                 {
-                    leadboard.score = LevelManager.Instance.ScoreManager.CurrentScore;
+                    entry.score = LevelManager.Instance.ScoreManager.CurrentScore;
                 }
             }
             
             playerDatas.Sort(ScoreSorter);
             int i = 0;
-            foreach (LeadboardPlayerData leadboard in playerDatas)
+            foreach (LeadboardPlayerData entry in playerDatas)
             {
-                leadboard.position = i;
+                entry.position = i;
                 i += 1;
             }
         }

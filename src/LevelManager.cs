@@ -1358,7 +1358,7 @@ public class LevelManager : MonoBehaviour
         if (Board == null)
             return false;
 
-        List<List<BlockSpace>> countPossibleMatch = ComboManager.GetColorMatches();
+        List<List<BlockSpace>> possibleMatches = ComboManager.GetColorMatches();
 
         // Unity's implicit bool conversion is true when a block was found. Any uncaged power-up
         // counts as a possible move.
@@ -1367,7 +1367,7 @@ public class LevelManager : MonoBehaviour
             return T.IsPowerUp() && !T.IsUnderCageEffect();
         });
 
-        return !result && countPossibleMatch.Count < 1;
+        return !result && possibleMatches.Count < 1;
     }
 
     public void Collect(Block block)

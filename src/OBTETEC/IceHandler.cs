@@ -41,34 +41,34 @@ namespace OBTETEC
 			icedBlocks.RemoveAll((T) => { return T.IsUnderCageEffect(); });
 
 
-			List<BlockSpace> targetableBlocks = new List<BlockSpace>();
+			List<BlockSpace> targetableSpaces = new List<BlockSpace>();
 			foreach (Block currentIce in icedBlocks)
 			{
 				foreach (BlockSpace currentNeighboor in currentIce.Space.GetNeighboors())
 				{
 					// Each space is listed once even if several ice blocks touch it; ghost spaces
 					// and contents ice may not remove are skipped.
-					if (targetableBlocks.Contains(currentNeighboor) == false
+					if (targetableSpaces.Contains(currentNeighboor) == false
 						&& currentNeighboor.Type != BlockSpaceType.Ghost
 						&& (currentNeighboor.Content == null || currentNeighboor.Content.CanBeRemovedByIce()))
 					{
-						targetableBlocks.Add(currentNeighboor);
+						targetableSpaces.Add(currentNeighboor);
 					}
 				}
 			}
 
-			List<BlockSpace> targetableBlocksOnTopRow = targetableBlocks.FindAll((T) => { return T.Row == 0; });
+			List<BlockSpace> targetableSpacesOnTopRow = targetableSpaces.FindAll((T) => { return T.Row == 0; });
 			// Top-row spaces are only used when they are the sole candidates.
-			if (targetableBlocksOnTopRow.Count < targetableBlocks.Count)
+			if (targetableSpacesOnTopRow.Count < targetableSpaces.Count)
 			{
-				targetableBlocks.RemoveAll((T) => { return T.Row == 0; });
+				targetableSpaces.RemoveAll((T) => { return T.Row == 0; });
 			}
 
 
-			if (targetableBlocks.Count > 0)
+			if (targetableSpaces.Count > 0)
 			{
-				int iceIndex = UnityEngine.Random.Range(0, targetableBlocks.Count);
-				BlockSpace randomSpace = targetableBlocks[iceIndex];
+				int iceIndex = UnityEngine.Random.Range(0, targetableSpaces.Count);
+				BlockSpace randomSpace = targetableSpaces[iceIndex];
 
 				// Picks any ice neighbour of the chosen space as the visual origin; the space was
 				// chosen because it neighbours uncaged ice, so one exists.

@@ -145,8 +145,8 @@ namespace OBTETEC {
             }
         }
 
-        void HandleQuestConditionsStatusChange(bool obj) {
-            if (obj) {
+        void HandleQuestConditionsStatusChange(bool conditionsMet) {
+            if (conditionsMet) {
                 SetupIfConditionsAreMet();
             } else {
                 TearDown();

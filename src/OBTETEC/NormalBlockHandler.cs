@@ -21,7 +21,7 @@ namespace OBTETEC
 						return false;
 					}
 
-					List<BlockSpace> foundBlock = new List<BlockSpace>();
+					List<BlockSpace> matchedSpaces = new List<BlockSpace>();
 					if (_Target.Space == null)
 					{
 						Debug.LogError("Weird thing here");
@@ -29,9 +29,9 @@ namespace OBTETEC
 					}
 					// Flood-fills neighbouring spaces holding the same colour; the count includes
 					// the tapped block, so a lone block with no match still counts as one.
-					if (_Target.Space.FindInNeighboors(ref foundBlock, (T) => { return T.ContentIsMatchingGoal(_Target.AsGoal()) && T.Content.CanBeMatchedWithSameColor(); }))
+					if (_Target.Space.FindInNeighboors(ref matchedSpaces, (T) => { return T.ContentIsMatchingGoal(_Target.AsGoal()) && T.Content.CanBeMatchedWithSameColor(); }))
 					{
-						List<Block> foundBlocks = foundBlock.ToBlocks();
+						List<Block> foundBlocks = matchedSpaces.ToBlocks();
 						List<BlockSpace> spaces = new List<BlockSpace>();
 						foreach (Block block in foundBlocks)
 						{
@@ -49,11 +49,11 @@ namespace OBTETEC
 						// Collects the border spaces around the match once each; these receive the
 						// MatchNear trigger.
 						List<BlockSpace> neighboors = new List<BlockSpace>();
-						foreach (BlockSpace space in foundBlock)
+						foreach (BlockSpace space in matchedSpaces)
 						{
 							foreach (BlockSpace neighboor in space.GetNeighboors())
 							{
-								if (foundBlock.Contains(neighboor) == false
+								if (matchedSpaces.Contains(neighboor) == false
 									&& neighboors.Contains(neighboor) == false)
 								{
 									neighboors.Add(neighboor);
@@ -72,14 +72,14 @@ namespace OBTETEC
 						_Context.OutputTrigger.NormalMatchesPosition = spaces;
 						// Matches of 5 or more route the first chain link through the power-up
 						// creation FX, sourced at the tapped space.
-						if (foundBlock.Count >= 5)
+						if (matchedSpaces.Count >= 5)
 						{
 							TriggerChainLink Link = _Context.chainLinks[0];
 							Link.Finalizer = MonoBehaviourSingleton<FXDatabase>.Instance.PowerupCreation;
 							Link.SetSource(_Target.BlockType, _Target.Space);
 						}
 
-						if (foundBlock.Count >= 5)
+						if (matchedSpaces.Count >= 5)
 						{
 							SceneRef.Get<CatAnimController>().SetBoardTrigger("GreatMatch");
 						}
@@ -87,15 +87,15 @@ namespace OBTETEC
 						// Tiers are checked from largest down: 9 or more gives a colour bomb
 						// offset by colour index, 7 to 8 gives dynamite, 5 to 6 gives a random
 						// mouse.
-						if (foundBlock.Count >= 9)
+						if (matchedSpaces.Count >= 9)
 						{
 							_Target.Space.TransformInto(BlockType.BombColor0 + (int)_Target.AsGoal());
 						}
-						else if (foundBlock.Count >= 7)
+						else if (matchedSpaces.Count >= 7)
 						{
 							_Target.Space.TransformInto(BlockType.Dynamite);
 						}
-						else if (foundBlock.Count >= 5)
+						else if (matchedSpaces.Count >= 5)
 						{
 							_Target.Space.TransformInto(ItemDropManager.Instance.GetRandomMouseType());
 						}

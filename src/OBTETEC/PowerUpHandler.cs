@@ -177,7 +177,7 @@ namespace OBTETEC {
                 
                 // Each piece of the yarn colour is transformed in place, shown with the new sprite
                 // and sorting order, and added to the combo's hit list.
-                foreach (BlockSpace area in flashSpaces) {
+                foreach (BlockSpace space in flashSpaces) {
                     BlockType bt = powerType;
 
 
@@ -186,11 +186,11 @@ namespace OBTETEC {
 						
                     }
 
-                    var stateBlock = area.TransformInto(bt);
+                    var stateBlock = space.TransformInto(bt);
 
-                    area.Content.Renderer.sprite = stateBlock.Renderer.sprite;
-                    match.Add(area.Content);
-					area.Content.Renderer.sortingOrder = stateBlock.Renderer.sortingOrder;
+                    space.Content.Renderer.sprite = stateBlock.Renderer.sprite;
+                    match.Add(space.Content);
+					space.Content.Renderer.sortingOrder = stateBlock.Renderer.sortingOrder;
 
                     LevelManager.Instance.Collect(stateBlock);
 				}

@@ -109,8 +109,8 @@ namespace OBTETEC
             {
                 bool allConditionsMet = quest.AreAllConditionsMet();
                 bool allMetAndClaimed = allConditionsMet && quest.RewardsClaimed;
-                bool rewardNotClaimedNotDone = !quest.RewardsClaimed;
-                if (rewardNotClaimedNotDone) { // First priority
+                bool rewardNotClaimed = !quest.RewardsClaimed;
+                if (rewardNotClaimed) { // First priority
                     NotifStatus = ENotifStatus.Unclaimed;
                 } else if (NotifStatus != ENotifStatus.Unclaimed) { // We no longer set to Available if already Unclaimed
                     if (allMetAndClaimed) { // Second priority

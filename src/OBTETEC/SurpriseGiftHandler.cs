@@ -202,10 +202,10 @@ namespace OBTETEC
             _pickedSpaces.Add(replacedBlock.Space);
 
             Vector3 offset = -10f * Vector3.forward;
-            var ps = MonoBehaviourSingleton<FXManagerSingletonAdapter>.Instance.FXManager.Play(FX.GiftTrail, giftPosition + offset);
+            var trail = MonoBehaviourSingleton<FXManagerSingletonAdapter>.Instance.FXManager.Play(FX.GiftTrail, giftPosition + offset);
             SFXManagerExtension.PlayShootPowerup(MonoBehaviourSingleton<SFXManagerSingletonAdapter>.Instance.SFXManager);
             // Waits for the trail to land on the chosen piece before it is replaced.
-            yield return ps.transform.DOJump((Vector2)replacedBlock.transform.position, 1f, 1, 1f).WaitForCompletion();
+            yield return trail.transform.DOJump((Vector2)replacedBlock.transform.position, 1f, 1, 1f).WaitForCompletion();
             
             MonoBehaviourSingleton<FXManagerSingletonAdapter>.Instance.FXManager.Play(FX.powerupCreation, replacedBlock.transform.position);
                    

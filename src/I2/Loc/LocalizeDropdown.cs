@@ -49,9 +49,9 @@ namespace I2.Loc
 			// replaced.
 			dd.options.Clear();
 			
-			foreach (var Child in _Terms)
+			foreach (var term in _Terms)
 			{
-				string Translation = LocalizationManager.GetTermTranslation(Child);
+				string Translation = LocalizationManager.GetTermTranslation(term);
 				dd.options.Add( new Dropdown.OptionData(Translation));
 			}
 

@@ -135,8 +135,8 @@ namespace OBTETEC.ConditionManagers
 		{
 			while (true)
 			{
-				DateTime now      = DateTime.Today;
-				DateTime tomorrow = now.AddDays(1);
+				DateTime today      = DateTime.Today;
+				DateTime tomorrow = today.AddDays(1);
 				double secondsToMidnight = (tomorrow - DateTime.Now).TotalSeconds - 10.0;
 
 				yield return new WaitForSecondsRealtime((float)secondsToMidnight);
