@@ -126,7 +126,7 @@ public class LeadboardManager : MonoBehaviourSingleton<LeadboardManager>
         // descending order, and renumbered from 0.
         if (MenuManager.Instance.IsOpen<MenuComplete>())
         {
-            // override saved player score with the actual score since we can't update gloabl entry after each level (and if we are here, it means we won abd finished the current level)
+            // override saved player score with the actual score since we can't update gloabl leadboard after each level (and if we are here, it means we won abd finished the current level)
             foreach (LeadboardPlayerData entry in playerDatas)
             {
                 if (NetworkManager.Instance.IsYou(entry.userID) && LevelManager.Instance.ScoreManager.CurrentScore > entry.score)
