@@ -76,12 +76,17 @@ namespace Game.Tests
             Engine.RunSeconds(2);
         }
 
-        // The level's next tap meets every goal (a level without goals is won).
+        // The level's next tap meets every goal (a level without goals is won). The moves left are cashed out first, which
+        // takes longer on the levels that some weeks draw.
         static void WinWithNextTap()
         {
             LevelManager.GoalManager.m_Handlers.Clear();
             TapLargestGroup();
-            Engine.RunSeconds(12);
+            for (int second = 0; second < 60 && !Menus.IsOpen<MenuCompleteChallenge>(); second++)
+            {
+                Engine.RunSeconds(1);
+            }
+            Engine.RunSeconds(2);
         }
 
         static IEnumerable<string> Waypoints(string field)
