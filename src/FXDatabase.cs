@@ -96,11 +96,10 @@ public class FXDatabase : MonoBehaviourSingleton<FXDatabase>
 
     void CamShake(float duration, float strength, int vibrato, float randomness, bool fadeOut)
     {
-        Vector3 camStartPos = Camera.main.transform.position;
-        // Completing the running camera tween first snaps it to its end position, so the start
-        // position read just above is kept as the resting point and shakes never drift when
-        // stacked.
+        // Completing the running camera tween first snaps it back to its resting point, so the
+        // start position read just below is that point and shakes never drift when stacked.
         Camera.main.DOKill(true);
+        Vector3 camStartPos = Camera.main.transform.position;
         Camera.main.DOShakePosition(duration, strength, vibrato, randomness, true).OnComplete(() => Camera.main.transform.position = camStartPos);
 
         foreach (Block block in LevelManager.Instance.Board.GetAllBlocks())

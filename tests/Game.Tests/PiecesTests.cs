@@ -233,6 +233,13 @@ namespace Game.Tests
             List<Block> square = Board.GetArea(dynamite.Space.Column, dynamite.Space.Row, 1).ToBlocks();
             TapAndCount(dynamite, "Tin", b => b is Tin);
             Cleared(square);
+            // A second shake that starts during the first leaves the camera where it rested.
+            Vector3 rest = Camera.main.transform.position;
+            MonoBehaviourSingleton<FXDatabase>.Instance.CamShake();
+            Engine.RunSeconds(0.1f);
+            MonoBehaviourSingleton<FXDatabase>.Instance.CamShake();
+            Engine.RunSeconds(1);
+            Assert.Equal(rest, Camera.main.transform.position);
 
             Open(10);
             Block yarn = Piece<YarnBall>(b => b.BlockType == BlockType.YarnBall_Orange);
