@@ -55,9 +55,9 @@ namespace OBTETEC {
                         m_currLoadedMapLevel.IsMemoryMode = true;
                         m_currLoadedMapLevel.UpdateAppearance();
                     }
+                    LevelsMap.Instance.OnDidLoadLevels += HandleDidLoadLevels;
+                    LevelsMap.Instance.OnWillUnloadLevels += HandleWillUnloadLevels;
                 }
-                LevelsMap.Instance.OnDidLoadLevels += HandleDidLoadLevels;
-                LevelsMap.Instance.OnWillUnloadLevels += HandleWillUnloadLevels;
                 if (OnActiveChange != null) { OnActiveChange(true); }
                 MonoBehaviourSingleton<Elastic>.Instance.OnFeatureStatusChanged(Elastic.Feature.memory, 0);
             }
@@ -70,8 +70,10 @@ namespace OBTETEC {
                 m_currLoadedMapLevel.UpdateAppearance();
                 m_currLoadedMapLevel = null;
             }
-            LevelsMap.Instance.OnDidLoadLevels -= HandleDidLoadLevels;
-            LevelsMap.Instance.OnWillUnloadLevels -= HandleWillUnloadLevels;
+            if (LevelsMap.Instance) {
+                LevelsMap.Instance.OnDidLoadLevels -= HandleDidLoadLevels;
+                LevelsMap.Instance.OnWillUnloadLevels -= HandleWillUnloadLevels;
+            }
             if (OnActiveChange != null) { OnActiveChange(false); }
         }
 
