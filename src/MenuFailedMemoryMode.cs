@@ -27,7 +27,10 @@ public class MenuFailedMemoryMode : MenuFailed
 
     protected override void QueueMenu()
     {
-        MonoBehaviourSingleton<MenuManager>.Instance.QueueMenu<MenuFailedMemoryMode>();
+        if (!MonoBehaviourSingleton<MenuManager>.Instance.IsOpen<MenuFailedMemoryMode>())
+        {
+            MonoBehaviourSingleton<MenuManager>.Instance.QueueMenu<MenuFailedMemoryMode>();
+        }
     }
 
     protected override void OpenWindowInternal()
