@@ -82,10 +82,7 @@ namespace Game.Tests
         {
             LevelManager.GoalManager.m_Handlers.Clear();
             TapLargestGroup();
-            for (int second = 0; second < 60 && !Menus.IsOpen<MenuCompleteChallenge>(); second++)
-            {
-                Engine.RunSeconds(1);
-            }
+            Until(() => Menus.IsOpen<MenuCompleteChallenge>());
             Engine.RunSeconds(2);
         }
 
